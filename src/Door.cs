@@ -33,7 +33,7 @@ namespace Gateways
 			startpos = info[0].pos;
 
 			//so it can block things
-			flags |= Flags.Stencil | Flags.Blocks | Flags.Blocking;
+			flags |= Flags.Stencil | Flags.Solid | Flags.Blocking;
 
 			viewthrough = (Direction)reader.ReadInt32();
 

@@ -144,7 +144,7 @@ namespace Gateways {
 
 
 		public static void AddStripLight(Map.Mapping mapping, Vector pos0, Vector pos1, float angle, float spread, float diffuse, float strength, Color color) {
-			if (stripnext == stripspos.Length) {
+			if (stripnext == Effect_Lighting.stripspos.Length) {
 				return;
 			}
 

@@ -8,7 +8,9 @@ namespace Gateways
 {
 	abstract internal class GameObject
 	{
-		protected enum Flags
+		public const int BIG_SCALE = 65536;	// One block in map units
+
+		protected enum Flags : long
 		{
 			None			= 0,			// Nothing special
 			OnSolid			= 0x01,			// The object is on a solid platform
@@ -22,6 +24,29 @@ namespace Gateways
 			ShowOnMap		= 0x100,		// Shown as on screen on map
 			Light			= 0x200,		// Enlightens on map
 			NoUpdate		= 0x400,		// Update called but no character/movable updates
+			// Set by some objects but read nowhere
+			Stencil			= 0x800,
+			Blocking		= 0x1000,
+			Colour			= 0x2000,
+			SpriteBatch		= 0x4000,
+			Transmittable	= 0x8000,
+			HasAlpha		= 0x10000,
+			CustomRender	= 0x20000,
+			IgnoreObjects	= 0x40000,
+			AllSides		= 0x80000,
+			NoTouch			= 0x100000,
+			NoDecayTimeTravel	= 0x200000,
+			NoCollision		= 0x400000,
+			NoInteract		= 0x800000,
+			NoSatPos		= 0x1000000,
+			MovingInFront	= 0x2000000,
+			CheckSize		= 0x4000000,
+			ActivateBySwarm	= 0x8000000,
+			Unhittable		= 0x10000000,
+			SeesAll			= 0x20000000,
+			ActionBlock		= 0x40000000,
+			IsPlayer		= 0x80000000,
+			NoInput			= 0x100000000,
 		}
 
 		public enum UpdateAction

@@ -203,7 +203,7 @@ namespace Gateways
             }
 		}
 
-        public static bool Save(int? savepointid)
+        public static bool Save(int? savepointid = null)
         {
             // If the device is unplugged it is cleared, so SaveThread waits for a new one rather
             // than writing to a missing device.
@@ -550,7 +550,7 @@ namespace Gateways
         /// </summary>
         public void CollectedPowerUp(PowerUp.PowerUpType type)
         {
-            if (type == PowerUp.PowerUpType.BlueGateway && item < MajorItem.Gateway)
+            if (type == PowerUp.PowerUpType.NormalGateway && item < MajorItem.Gateway)
             {
                 item = MajorItem.Gateway;
             }

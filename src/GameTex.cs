@@ -145,7 +145,7 @@ namespace Gateways
 			batch.Draw(tex, pos, srcrect, color);
 		}
 
-		public void Draw(SpriteBatch batch, Vector2 pos, Color color, float angle, Vector2 origin, float scale, SpriteEffects effect, float depth)
+		public void Draw(SpriteBatch batch, Vector2 pos, Color color, float angle, Vector2 origin, float scale, SpriteEffects effect = SpriteEffects.None, float depth = 0)
 		{
 			batch.Draw(tex, pos, srcrect, color, angle, origin, scale, effect, depth);
 		}

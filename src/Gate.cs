@@ -262,7 +262,7 @@ namespace Gateways
 		{
 			info[0].tex = ContentStore.Objects.blockswitch[0];
 			info[0].size = new Vector(0x20000, 0x20000);
-			flags |= Flags.IgnoreObjects|Flags.AllSides|Flags.NoTouch|Flags.NoDecayTimeTravel;
+			flags |= Flags.Solid|Flags.IgnoreObjects|Flags.AllSides|Flags.NoTouch|Flags.NoDecayTimeTravel;
 			Init();
 		}
 		public override UpdateAction Update()

@@ -9,6 +9,9 @@ namespace Gateways
 {
     static class Global
     {
+        //Map units in one grid block (32 pixels of 2048)
+        public const int GRIDSIZE = 65536;
+
         //Fundamental objects
         public static GraphicsDeviceManager graphics;
         public static DepthStencilState stencilstate;

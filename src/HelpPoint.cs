@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 
 using SpriteSheetRuntime;
-using Map;
+using Mapping = Gateways.Map.Mapping;
 
 namespace Gateways
 {

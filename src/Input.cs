@@ -269,7 +269,7 @@ namespace Gateways
         /// With edge true, returns true only on the first update the button is down (was up in the
         /// previous state); otherwise it reports the current held state.
         /// </summary>
-        public static bool MouseButtonClick(bool left, bool edge)
+        public static bool MouseButtonClick(bool left = true, bool edge = true)
         {
             if (edge) 
             {
@@ -307,7 +307,7 @@ namespace Gateways
         /// held. Edge checks compare the previous and current snapshots, so they are valid once per
         /// Update.
         /// </summary>
-        public static bool ButtonHit(Button button, bool down, bool edge)
+        public static bool ButtonHit(Button button, bool down = true, bool edge = true)
         {
             if (edge)
             {

@@ -11,7 +11,7 @@ namespace Gateways
             info[0].tex = ContentStore.Objects.laserswitch[0];
             // The value is in map units, which also fit the integer-based Vector.
             info[0].size = new Vector(131072, 131072);
-            flags = flags | Flags.MovingInFront | Flags.CheckSize | Flags.ActivateBySwarm;
+            flags = flags | Flags.Solid | Flags.MovingInFront | Flags.CheckSize | Flags.ActivateBySwarm;
             Init();
         }
 

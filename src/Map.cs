@@ -725,7 +725,7 @@ namespace Gateways
       }
 
       static Vector2 halfpix = new Vector2(0.5f);
-      public Vector2 MapToScreen(Vector pos, bool halfpix)
+      public Vector2 MapToScreen(Vector pos, bool halfpix = false)
       {
         Vector2 screen = Global.centreScreen;
         Vector dist = pos - centre;

@@ -526,10 +526,10 @@ namespace Gateways
             }
             // Rays of length 10000 reach well past the screen edge, so the view wedge covers all
             // of the screen it should.
-            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle2, 10000));
-            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle2big, 10000));
-            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle1big, 10000));
-            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle1, 10000));
+            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle2, 10000f));
+            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle2big, 10000f));
+            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle1big, 10000f));
+            viewpoly[curscreenpoly].Add(playposscr + Global.AngleDistToVector(angle1, 10000f));
 
             //set up the new poly
             screenpoly[curscreenpoly].Clear();
@@ -559,7 +559,7 @@ namespace Gateways
                 float b2angle = Global.VectorToAngle(pos2scr - secondlastpos);
                 if (MathHelper.WrapAngle(a1angle - lastangle) < 0 && MathHelper.WrapAngle(a2angle - lastangle) > 0)
                 {
-                    Vector2 temp1 = lastpos + Global.AngleDistToVector(lastangle, 10000);
+                    Vector2 temp1 = lastpos + Global.AngleDistToVector(lastangle, 10000f);
                     // The cast assumes the lines meet; the sign test above means the gate crosses
                     // the ray.
                     pos2scr = (Vector2)Global.LineIntersect(pos1scr, pos2scr, lastpos, temp1);
@@ -568,7 +568,7 @@ namespace Gateways
 
                 if (MathHelper.WrapAngle(b1angle - secondlastangle) < 0 && MathHelper.WrapAngle(b2angle - secondlastangle) > 0)
                 {
-                    Vector2 temp2 = secondlastpos + Global.AngleDistToVector(secondlastangle, 10000);
+                    Vector2 temp2 = secondlastpos + Global.AngleDistToVector(secondlastangle, 10000f);
                     pos1scr = (Vector2)Global.LineIntersect(pos1scr, pos2scr, secondlastpos, temp2);
                     angle1 = Global.VectorToAngle(pos1scr - playposscr);
                 }

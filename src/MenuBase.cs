@@ -78,7 +78,7 @@ namespace Gateways
 			public Type type;
 			public MenuBase newmenu;
 
-			public Action(Type type, MenuBase newmenu)
+			public Action(Type type, MenuBase newmenu = null)
 			{
 				this.type = type;
 				this.newmenu = newmenu;
@@ -111,7 +111,12 @@ namespace Gateways
 			backing.DrawText(batch, text, offset, color, scale, flags);
 		}
 
-		protected void DrawTex(GameTex tex, Vector2 offset, Color color, Vector2 origin, float scale)
+		protected void DrawText(string text, Vector2 offset, TextMan.DrawFlags flags = TextMan.DrawFlags.None, float scale = 0.4f)
+		{
+			DrawText(text, offset, Color.White, scale, flags);
+		}
+
+		protected void DrawTex(GameTex tex, Vector2 offset, Color color, Vector2 origin, float scale = 1)
 		{
 			backing.DrawTex(batch, tex, offset, color, origin, scale);
 		}

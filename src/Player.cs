@@ -129,7 +129,7 @@ namespace Gateways
             playermapping = new Map.Mapping(Centre, 1 << 16, 0);
 
             flags |= Flags.CanCrossGates | Flags.IsPlayer;
-            flags &= ~Flags.Spikeable;
+            flags &= ~Flags.Unmovable;
             this.torch = torch;
             this.mirror = mirror;
             dust = new Dust();

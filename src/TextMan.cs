@@ -21,6 +21,8 @@ namespace Gateways
             VerCentre = 4,
             VerBottom = 8,
             Centred = HorCentre | VerCentre,
+            Right = HorRight | VerCentre,
+            ComputeHeight = 16,
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace Gateways
             // stays frozen while it leaves.
             if(state == State.PopDown)
             {
-                Gateway p = Gateway.list[(int)Gateway.Name.Player];
+                Gateway p = Gateway.list[(int)GateSelector.Type.TimeTravel];
                 if (p.gates[0] == null)
                     return;
                 t0 = p.gates[0].Time.Value;

@@ -65,7 +65,7 @@ namespace Gateways
 
                 case GameProgress.Tutorial.TestTubes:
                     info[main].pos = new Vector(581.0f * 65536, 487.0f * 65536);
-                    info[main].size.x = 10.0f * 65536;
+                    info[main].size.x = 10 * 65536;
                     points = Direction.Down;
                     flags |= Flags.Foreground;
                     pstart = info[main].pos + new Vector(7.0f * 65536, 0);

@@ -10,6 +10,8 @@ namespace Gateways
     public struct Vector
     {
         public static Vector Zero = new Vector();
+        public const int MAIN_SCALE = 65536;
+        public const int One = MAIN_SCALE;
         public int x, y;
 
         public Vector(int x, int y)
@@ -17,6 +19,8 @@ namespace Gateways
             this.x = x;
             this.y = y;
         }
+
+        public Vector(float x, float y) : this((int)x, (int)y) { }
 
         /// <summary>
         /// Truncates toward zero without scaling, so it only suits values already in the
