@@ -235,11 +235,7 @@ namespace Gateways
 			}
 
 			if (!inited) // screen when not inited, wait for thread
-			{
-				// Sleeping 100 ms slows this thread so the loader gets more CPU time.
-				Thread.Sleep(100);
 				return false;
-			}
 			// The thread has already set inited, so Join only waits for it to end fully.
 			initthread.Join();
 			return true;

@@ -222,6 +222,9 @@ namespace Gateways
                     gamePadState.Buttons.A == ButtonState.Pressed)
                     return player;
             }
+            // The keyboard's Enter presses START for the first player.
+            if (IsPressed(new GamePadState(), Keyboard.GetState(), Mouse.GetState(), Button.MenuSelect))
+                return PlayerIndex.One;
             return null;
         }
         #endregion

@@ -137,13 +137,13 @@ namespace Gateways
 				if(Math.Abs(MathHelper.WrapAngle(Objects.player.Mapping.Angle)) < 0.25f * (float)Math.PI ||
 					Math.Abs(MathHelper.WrapAngle(Objects.player.Mapping.Angle - (float)Math.PI)) < 0.25f * (float)Math.PI)
 				{
-					xdist = 3 * 0x80000; // 1.5
-					ydist = 2 * 0x80000; // 1
+					xdist = 3 * 0x8000; // 1.5
+					ydist = 2 * 0x8000; // 1
 				}
 				else
 				{
-					xdist = 2 * 0x80000;
-					ydist = 3 * 0x80000;
+					xdist = 2 * 0x8000;
+					ydist = 3 * 0x8000;
 				}
 
 				// Box grows with player scale, so a scaled player triggers the gate from the

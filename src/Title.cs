@@ -53,6 +53,8 @@ namespace Gateways
 					// The main menu is created only after loading finishes; until then only the
 					// load menu updates.
 					loadmenu = null;
+					Global.soundman.SoundVolume = GameProgress.SaveGame.SoundVolume;
+					Global.soundman.MusicVolume = GameProgress.SaveGame.MusicVolume;
 					mainmenu = new MainMenu();
 				}
 				return SceneChange.None;
