@@ -20,7 +20,7 @@ namespace Gateways
         public Mirror()
         {
             info[0].tex = ContentStore.Objects.mirror[0];
-            flags |= Flags.Unhittable | Flags.SeesAll;
+            flags |= Flags.Unhittable | Flags.SeesAll | Flags.KeepActive;
             Init();
         }
 

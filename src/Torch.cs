@@ -12,7 +12,7 @@ namespace Gateways {
 		
 		public Torch() {
 			info[0].tex = ContentStore.Objects.torch[0];
-			flags |= Flags.Light | Flags.Foreground;
+			flags |= Flags.Light | Flags.Foreground | Flags.KeepActive;
 			Init();
 		}
 
