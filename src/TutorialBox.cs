@@ -113,7 +113,7 @@ namespace Gateways
                 case GameProgress.Tutorial.MetalWall:
                     info[main].pos = new Vector(630.5f * 65536, 515.5f * 65536);
                     info[main].size.y = 4 * 65536;
-                    points = Direction.Right | Direction.Up;
+                    points = Direction.Right;
                     pstart = info[main].pos + new Vector(1.0f * 65536, 0);
                     pend = info[main].pos + new Vector(-1.0f * 65536, 0);
                     target_worldpos = new Vector(630.5f * 65536, 515 * 65536);
