@@ -73,15 +73,6 @@ namespace Gateways.Tests
             Play.Scene = new Title(false);
         }
 
-        /// <summary>Play.Mouse, then SDL's event pump: Play runs frames without SDL's event loop,
-        /// and SDL reads the X pointer again only once it has seen the pointer's events.</summary>
-        static void Mouse(Vector2 pos, string action)
-        {
-            Play.Mouse(pos, action);
-            Thread.Sleep(50);
-            ((Delegate)typeof(Game).Assembly.GetType("Sdl").GetField("PumpEvents").GetValue(null)).DynamicInvoke();
-        }
-
         static void Press(int times, Keys key)
         {
             for (int i = 0; i < times; i++)
@@ -125,7 +116,7 @@ namespace Gateways.Tests
                     Progress(1, 128, 128);
                     Progress(2, 128, 128);
                     Title title = Restart();
-                    Mouse(new Vector2(5, 5), "mouseup 1");
+                    Play.Mouse(new Vector2(5, 5), "mouseup 1");
                     Play.Press(Keys.Right);
                     Assert.Equal(1, GameProgress.SaveId);
                     Play.Press(Keys.Back);
@@ -143,14 +134,14 @@ namespace Gateways.Tests
                     Assert.True(Card(title, 1).NewSave);
                     Assert.False(Card(title, 2).NewSave);
                     Vector2 third = Global.centreScreen + new Vector2(320 * Global.ScreenScaleF, 0);
-                    Mouse(third, "mousedown 1");
+                    Play.Mouse(third, "mousedown 1");
                     Play.Frame();
-                    Mouse(third, "mouseup 1");
+                    Play.Mouse(third, "mouseup 1");
                     Play.Frame();
                     Assert.Equal(2, GameProgress.SaveId);
                     Assert.NotNull(Play.Field(title, "mainmenu"));
                 }
-                finally { Mouse(new Vector2(5, 5), "mouseup 1"); Fresh(); }
+                finally { Play.Mouse(new Vector2(5, 5), "mouseup 1"); Fresh(); }
             });
         }
 
@@ -251,10 +242,10 @@ namespace Gateways.Tests
                     Play.Press(20, Keys.Right);
                     Assert.InRange(Global.soundman.SoundVolume, 140, 160);
                     Vector2 music = Global.centreScreen + new Vector2(60, -50 * Global.ScreenScaleF);
-                    Mouse(music - new Vector2(20, 0), "mouseup 3");
-                    Mouse(music, "mousedown 3");
+                    Play.Mouse(music - new Vector2(20, 0), "mouseup 3");
+                    Play.Mouse(music, "mousedown 3");
                     Play.Frame(20);
-                    Mouse(music, "mouseup 3");
+                    Play.Mouse(music, "mouseup 3");
                     Play.Frame();
                     Assert.InRange(Global.soundman.MusicVolume, 100, 120);
                     Play.Press(Keys.Down);
@@ -279,7 +270,7 @@ namespace Gateways.Tests
                     Assert.Equal(musicvolume, Global.soundman.MusicVolume);
                     Assert.False(GameProgress.SaveGame.autosave);
                 }
-                finally { Mouse(new Vector2(5, 5), "mouseup 3"); Fresh(); }
+                finally { Play.Mouse(new Vector2(5, 5), "mouseup 3"); Fresh(); }
             });
         }
 

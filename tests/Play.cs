@@ -110,11 +110,14 @@ namespace Gateways.Tests
         }
 
         /// <summary>Moves the X pointer to a point of the game's window and presses or lets go
-        /// of a mouse button there.</summary>
+        /// of a mouse button there, then pumps SDL's events: frames run without SDL's event loop,
+        /// and SDL reads the X pointer again only once it has seen the pointer's events.</summary>
         public static void Mouse(Vector2 pos, string action)
         {
             Rectangle window = Game.Window.ClientBounds;
             Process.Start("xdotool", $"mousemove {window.X + (int)pos.X} {window.Y + (int)pos.Y} {action}").WaitForExit();
+            Thread.Sleep(50);
+            ((Delegate)typeof(Game).Assembly.GetType("Sdl").GetField("PumpEvents").GetValue(null)).DynamicInvoke();
         }
     }
 }
