@@ -41,7 +41,6 @@ namespace Gateways
             // but still return cues.
             try
             {
-                SoundVolume = 128;
                 MusicVolume = 128;
                 audioEngine = new AudioEngine("Content/sfx/sfx.xgs");
                 waveBank = new WaveBank(audioEngine, "Content/sfx/Wave Bank.xwb");
@@ -53,6 +52,7 @@ namespace Gateways
                 waveBank = null;
                 soundBank = null;
             }
+            SoundVolume = 128;
 
             //Create persistent sounds
             persistentsounds = new Dictionary<string, PersistentSound>();

@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+using Xunit;
+
+namespace Gateways.Tests
+{
+    /// <summary>Sound effects through the real XACT banks, and the music choice.</summary>
+    public class SoundTests
+    {
+        /// <summary>Cues of this name that the sound manager has started (playing or played out:
+        /// a silent 0.25 s placeholder may end within a slow frame).</summary>
+        static int Started(string name)
+        {
+            return ((Cue[])Play.Field(Global.soundman, "cuelist")).Count(c => c != null && c.Name == name && (c.IsPlaying || c.IsStopped));
+        }
+
+        /// <summary>A new game from a fresh slot; Space closes the story bubbles of the start.</summary>
+        static void NewGame()
+        {
+            GameProgress.DeleteSave(GameProgress.SaveId);
+            Play.Scene = new GameScene();
+            for (int i = 0; i < 100; i++)
+            {
+                Play.Frame(20);
+                if ((bool)Play.Field(Play.Scene, "firstupdate") && Play.Field(Play.Scene, "thoughtbubble") == null)
+                    break;
+                Play.Press(Keys.Space);
+            }
+        }
+
+        [Fact]
+        public void MenuKeysAndAJumpStartTheirCues()
+        {
+            Play.Run(() =>
+            {
+                try
+                {
+                    Assert.NotNull(Play.Field(Global.soundman, "soundBank"));
+                    Input.SetPlayer(null);
+                    Global.device = null;
+                    Play.Scene = new Title(false);
+                    Play.Press(Keys.Enter);
+                    Play.Frame(10);
+                    Play.Press(Keys.Enter);
+                    Play.Frame(10);
+                    int change = Started("Menu_Change");
+                    Play.Press(Keys.Down);
+                    Assert.Equal(change + 1, Started("Menu_Change"));
+                    NewGame();
+                    Play.Frame(30);
+                    int jump = Started("Jump");
+                    Play.Press(Keys.Space);
+                    Assert.Equal(jump + 1, Started("Jump"));
+                }
+                finally { Play.Scene = new Title(false); }
+            });
+        }
+
+        [Fact]
+        public void APositionalCueIsHeardThroughAGateway()
+        {
+            Play.Run(() =>
+            {
+                try
+                {
+                    NewGame();
+                    // The Machine (Whirring_Computer, a loop) is far off in the end room; a
+                    // gateway joins a wall beside the player to a wall beside the machine.
+                    Vector source = Objects.GetId(1364).Centre;
+                    Gateway gateway = Gateway.list[5];
+                    Vector ear = Objects.player.Centre;
+                    float direct = Global.LongDivide((source - ear).Dist(), 65536) * 0.15f;
+                    gateway.SetGate(new Gate(ear.MainX - 2, ear.MainY + 2, Direction.Up, 4), 0);
+                    gateway.SetGate(new Gate(source.MainX - 2, source.MainY + 1, Direction.Up, 4), 1);
+                    float through = Global.LongDivide((source - gateway.gates[1].Centre).Dist() +
+                        (gateway.gates[0].Centre - ear).Dist(), 65536) * 0.15f;
+                    Assert.True(through < 196608 && direct > 393216);
+
+                    Cue door = Global.soundman.PlaySound("Door_Open", source, 65536);
+                    Assert.Equal(through, door.GetVariable("Distance"));
+                    Cue loop = Global.soundman.PlaySound("Whirring_Computer", source, 65536);
+                    Play.Frame(1);
+                    Assert.True(loop.IsPlaying);
+                    Assert.Equal(through, loop.GetVariable("Distance"));
+                }
+                finally
+                {
+                    Gateway.list[5].SetGate(null, 0);
+                    Gateway.list[5].SetGate(null, 1);
+                    Play.Scene = new Title(false);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheAreaSongFadesInByThePlayersPosition()
+        {
+            Play.Run(() =>
+            {
+                try
+                {
+                    NewGame();
+                    Play.Frame(200);
+                    // The start (tile 557, 533) is in the middle area.
+                    Assert.Same(ContentStore.Music.ingame[1], MediaPlayer.Queue.ActiveSong);
+                    Assert.Equal(MediaState.Playing, MediaPlayer.State);
+                    Assert.Equal(Global.soundman.MusicVolume / 255f, MediaPlayer.Volume, 3);
+                    // Into the end room (upper area, above row 422).
+                    Array info = (Array)Play.Field(Objects.player, "info");
+                    object main = info.GetValue((int)Play.Field(Objects.player, "main"));
+                    main.GetType().GetField("pos").SetValue(main, new Vector(1040 << 16, 316 << 16));
+                    info.SetValue(main, (int)Play.Field(Objects.player, "main"));
+                    Play.Frame(40);
+                    Assert.Same(ContentStore.Music.ingame[1], MediaPlayer.Queue.ActiveSong);
+                    Assert.True(MediaPlayer.Volume < Global.soundman.MusicVolume / 255f);
+                    Play.Frame(200);
+                    Assert.Same(ContentStore.Music.ingame[0], MediaPlayer.Queue.ActiveSong);
+                    Assert.Equal(Global.soundman.MusicVolume / 255f, MediaPlayer.Volume, 3);
+                }
+                finally { Play.Scene = new Title(false); }
+            });
+        }
+    }
+}
