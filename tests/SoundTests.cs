@@ -22,12 +22,16 @@ namespace Gateways.Tests
         {
             GameProgress.DeleteSave(GameProgress.SaveId);
             Play.Scene = new GameScene();
-            for (int i = 0; i < 100; i++)
+            // Done once no bubble has shown for 100 frames: a closed bubble may be followed by
+            // another story trigger.
+            for (int i = 0, quiet = 0; i < 100 && quiet < 100; i++)
             {
                 Play.Frame(20);
-                if ((bool)Play.Field(Play.Scene, "firstupdate") && Play.Field(Play.Scene, "thoughtbubble") == null)
-                    break;
-                Play.Press(Keys.Space);
+                quiet += 20;
+                if (!(bool)Play.Field(Play.Scene, "firstupdate") || Play.Field(Play.Scene, "thoughtbubble") != null)
+                    quiet = 0;
+                if (Play.Field(Play.Scene, "thoughtbubble") != null)
+                    Play.Press(Keys.Space);
             }
         }
 
