@@ -410,9 +410,9 @@ namespace Gateways
 			: base(reader)
 		{
 			info[0].tex = ContentStore.Objects.barrier[0];
-			// Zero width: the barrier is a solid vertical line 4 units tall.
+			// Zero width: the barrier is a vertical line 4 units tall that the player passes through.
 			info[0].size = new Vector(0, 0x40000);
-			flags |= Flags.Solid | Flags.Foreground;
+			flags |= Flags.Foreground;
 			Init();
 		}
 	}
