@@ -23,36 +23,53 @@ namespace Gateways.Tests
             for (int i = 0; i < 40; i++)
             {
                 Play.Frame(2);
-                if (Play.Field(Play.Scene, "thoughtbubble") != null)
-                    Play.Press(Keys.Space);
+                Dismiss();
             }
         }
 
-        /// <summary>Holds a key until the test holds or the frames run out.</summary>
-        static void Hold(Keys key, Func<bool> until, int frames = 600)
+        /// <summary>Story bubbles stop the world until they are read (Space).</summary>
+        static void Dismiss()
         {
-            for (int i = 0; i < frames && !until(); i++)
-                Play.Press(1, key);
+            for (int i = 0; i < 20 && Play.Field(Play.Scene, "thoughtbubble") != null; i++)
+                Play.Press(Keys.Space);
         }
 
-        /// <summary>Points the mouse at a map point and clicks a button there (1 left, 3 right).</summary>
+        /// <summary>Holds a key down, frame after frame, until the test holds or the frames run out.</summary>
+        static void Hold(Keys key, Func<bool> until, int frames = 200)
+        {
+            var keys = (System.Collections.Generic.List<Keys>)typeof(Keyboard).GetField("_keys",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            for (int i = 0; i < frames && !until(); i++)
+            {
+                Dismiss();
+                keys.Add(key);
+                Play.Frame();
+                keys.Clear();
+            }
+        }
+
+        /// <summary>Puts the player's feet at a map point; objects far from where the player was wake
+        /// only after a wait that grows with that distance, so all are checked again at once.</summary>
+        static void Put(float x, float y)
+        {
+            P.SetPos(Tile(x, y), 0x10000);
+            Objects.UpdateAllInactiveObjects();
+            Play.Frame(3);
+            Dismiss();
+            Play.Frame(2);
+        }
+
+        /// <summary>Points the mouse at a map point (moving it first, which starts mouse aiming) and
+        /// clicks a button there (1 left, 3 right).</summary>
         static void Fire(Vector target, int button)
         {
             Vector2 at = P.Mapping.MapToScreen(target, false);
-            Mouse(at + new Vector2(3, 0), "");
-            Mouse(at, "mousedown " + button);
-            Mouse(at, "mouseup " + button);
-        }
-
-        /// <summary>The X pointer moves; SDL reads it again only once its events are pumped, which
-        /// the harness's frames never do, so the pump is run here.</summary>
-        static void Mouse(Vector2 at, string action)
-        {
-            Play.Mouse(at, action);
-            Delegate pump = (Delegate)typeof(Game).Assembly.GetType("Sdl").GetField("PumpEvents").GetValue(null);
-            for (int i = 0; i < 20 && Input.MousePos != at; i++) { System.Threading.Thread.Sleep(10); pump.DynamicInvoke(); Play.Frame(); }
-            pump.DynamicInvoke();
-            Play.Frame(2);
+            Play.Mouse(at + new Vector2(3, 0), "");
+            Play.Frame();
+            Play.Mouse(at, "mousedown " + button);
+            Play.Frame();
+            Play.Mouse(at, "mouseup " + button);
+            Play.Frame();
         }
 
         static Vector Tile(float x, float y) { return new Vector(x * 65536, y * 65536); }
@@ -70,7 +87,7 @@ namespace Gateways.Tests
             Play.Run(() =>
             {
                 NewGame();
-                P.SetPos(Tile(605, 533), 0x10000);
+                Put(605, 533);
                 Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Gateway));
                 Play.Frame(2);
                 int x = P.Centre.MainX;
@@ -79,7 +96,7 @@ namespace Gateways.Tests
                 Assert.True(Gateway.list[0].Valid);
                 Assert.Equal(Direction.Right, Gateway.list[0].gates[0].Dirn);
                 Assert.Equal(Direction.Left, Gateway.list[0].gates[1].Dirn);
-                Hold(Keys.A, () => P.Pos.MainY < 510, 150);
+                Hold(Keys.A, () => P.Pos.MainY < 510, 80);
                 Assert.True(P.Pos.MainY < 510);
                 Play.Press(Keys.C);
                 Assert.False(Gateway.list[0].GatePlaced);
@@ -94,8 +111,7 @@ namespace Gateways.Tests
             {
                 NewGame();
                 GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.NormalGateway);
-                P.SetPos(Tile(641, 533), 0x10000);
-                Play.Frame(2);
+                Put(641, 533);
                 Fire(Tile(636, 533.5f), 1);
                 Assert.True(Gateway.list[0].GatePlaced);
                 Hold(Keys.D, () => P.Pos.MainX > 646, 60);
@@ -106,19 +122,107 @@ namespace Gateways.Tests
         }
 
         [Fact]
-        public void PermaGatePairOpensOnlyWhenSteppedOnThenLeadsUp()
+        public void PermaGatePairOpensWhenSteppedOnLeadsUpAndClosesFromAFewTilesAway()
         {
             Play.Run(() => FullGame(() =>
             {
                 NewGame();
-                P.SetPos(Tile(791, 533), 0x10000);
-                Play.Frame(4);
+                Put(792, 533);
                 Assert.False(Gateway.list[4].GatePlaced);
-                Hold(Keys.D, () => Gateway.list[4].Valid, 60);
-                Assert.True(Gateway.list[4].Valid);
+                Hold(Keys.D, () => Gateway.list[4].Valid, 40);
                 Assert.Contains(1618, GameProgress.SaveGame.ActivePermaGates);
-                Hold(Keys.D, () => P.Pos.MainY < 330, 120);
+                Hold(Keys.D, () => P.Pos.MainY < 330, 40);
                 Assert.True(P.Pos.MainY < 330);
+                Assert.True(Gateway.list[4].Valid);
+                Put(1039, 319);
+                Assert.False(Gateway.list[4].GatePlaced);
+            }));
+        }
+
+        [Fact]
+        public void TimeGunLeadsBackInTimeWhereTheEchoReplaysAndTouchingItIsAParadox()
+        {
+            Play.Run(() => FullGame(() =>
+            {
+                NewGame();
+                Put(761, 533);
+                Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Time), 40);
+                Play.Press(Keys.D3);
+                Assert.Equal((int)GateSelector.Type.TimeTravel, GateSelector.Selected);
+                Play.Frame(6);
+                Vector start = P.Pos;
+                Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 1);
+                Gateway time = Gateway.list[2];
+                Assert.NotNull(time.gates[0]);
+                Assert.True(Global.timetravel);
+                int t0 = time.gates[0].Time.Value;
+                Play.Frame(40);
+                Hold(Keys.A, () => P.Pos.MainX < start.MainX - 5, 40);
+                Play.Frame(8);
+                Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 3);
+                int t1 = time.gates[1].Time.Value;
+                for (int i = 0; i < 30 && P.TimeLoops == 0; i++)
+                    Play.Frame();
+                output.WriteLine($"t0 {t0} t1 {t1} now {Global.gametime} loops {P.TimeLoops} pos {P.Pos.MainX},{P.Pos.MainY} start {start.MainX}");
+                Assert.Equal(1, P.TimeLoops);
+                Assert.True(Global.gametime < t1);
+                Hold(Keys.A, () => Effect_Paradox.Active, 30);
+                Assert.True(Effect_Paradox.Active);
+                for (int i = 0; i < 90 && time.GatePlaced; i++)
+                    Play.Frame();
+                Assert.False(time.GatePlaced);
+                Play.Frame(2);
+                Assert.False(Global.timetravel);
+            }));
+        }
+
+        [Fact]
+        public void HelpPointSellsItsVerdictThenItsSolutionAndPlaysIt()
+        {
+            Play.Run(() =>
+            {
+                NewGame();
+                GameProgress.SaveGame.OrbCount = 45;
+                Put(751, 533);
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.True(Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode);
+                Assert.Equal(45, GameProgress.SaveGame.OrbCount);
+            });
+            Play.Run(() => FullGame(() =>
+            {
+                NewGame();
+                HelpPoint point = (HelpPoint)Objects.GetId(360);
+                GameProgress.SaveGame.OrbCount = 45;
+                Put(759, 533);
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.Equal(40, GameProgress.SaveGame.OrbCount);
+                Assert.Equal("CantComplete", Play.Field(point, "state").ToString());
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.TimeGateway);
+                Play.Frame();
+                Assert.Equal("CanComplete", Play.Field(point, "state").ToString());
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.Equal(40, GameProgress.SaveGame.OrbCount);
+                Enemy brain = (Enemy)Objects.GetId(1616);
+                for (int i = 0; i < 3; i++) { brain.LoseLife(); Global.gametime += 20; }
+                Global.gametime += 60;
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.Equal(0, GameProgress.SaveGame.OrbCount);
+                Assert.Equal("BoughtSolution", Play.Field(point, "state").ToString());
+                Play.Press(Keys.S);
+                Assert.True(InputRecord.Playback);
+                for (int i = 0; i < 60 && InputRecord.Paused; i++)
+                    Play.Frame();
+                int x = P.Pos.x;
+                for (int i = 0; i < 200 && InputRecord.Playback; i++)
+                    Play.Frame();
+                Play.Frame();
+                Assert.False(InputRecord.Playback);
+                Assert.True(P.Pos.x > x + 0x40000);
+                Assert.Equal(-1, (int)Play.Field(P, "recordingid"));
             }));
         }
 
