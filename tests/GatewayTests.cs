@@ -1,0 +1,279 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Gateways.Tests
+{
+    /// <summary>The gateway guns, time travel, the barrier, perma-gates and help points.</summary>
+    public class GatewayTests
+    {
+        readonly ITestOutputHelper output;
+        public GatewayTests(ITestOutputHelper output) { this.output = output; }
+
+        static Player P { get { return Objects.player; } }
+
+        /// <summary>A new game in a fresh slot, with its story bubbles dismissed.</summary>
+        static void NewGame()
+        {
+            GameProgress.DeleteSave(GameProgress.SaveId);
+            Input.SetPlayer(PlayerIndex.One);
+            Play.Scene = new GameScene();
+            for (int i = 0; i < 40; i++)
+            {
+                Play.Frame(2);
+                Dismiss();
+            }
+        }
+
+        /// <summary>Story bubbles stop the world until they are read (Space).</summary>
+        static void Dismiss()
+        {
+            for (int i = 0; i < 20 && Play.Field(Play.Scene, "thoughtbubble") != null; i++)
+                Play.Press(Keys.Space);
+        }
+
+        /// <summary>Holds a key down, frame after frame, until the test holds or the frames run out.</summary>
+        static void Hold(Keys key, Func<bool> until, int frames = 200)
+        {
+            var keys = (System.Collections.Generic.List<Keys>)typeof(Keyboard).GetField("_keys",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            for (int i = 0; i < frames && !until(); i++)
+            {
+                Dismiss();
+                keys.Add(key);
+                Play.Frame();
+                keys.Clear();
+            }
+        }
+
+        /// <summary>Puts the player's feet at a map point; objects far from where the player was wake
+        /// only after a wait that grows with that distance, so all are checked again at once.</summary>
+        static void Put(float x, float y)
+        {
+            P.SetPos(Tile(x, y), 0x10000);
+            Objects.UpdateAllInactiveObjects();
+            Play.Frame(3);
+            Dismiss();
+            Play.Frame(2);
+        }
+
+        /// <summary>Points the mouse at a map point (moving it first, which starts mouse aiming) and
+        /// clicks a button there (1 left, 3 right).</summary>
+        static void Fire(Vector target, int button)
+        {
+            Vector2 at = P.Mapping.MapToScreen(target, false);
+            Play.Mouse(at + new Vector2(3, 0), "");
+            Play.Frame();
+            Play.Mouse(at, "mousedown " + button);
+            Play.Frame();
+            Play.Mouse(at, "mouseup " + button);
+            Play.Frame();
+        }
+
+        static Vector Tile(float x, float y) { return new Vector(x * 65536, y * 65536); }
+
+        /// <summary>Trial mode off for the body (the level's right part), back on after it.</summary>
+        static void FullGame(Action body)
+        {
+            try { Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode = false; body(); }
+            finally { Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode = true; Play.Scene = new Title(false); }
+        }
+
+        [Fact]
+        public void GatewayGunFiresTwoGatesThePlayerFallsThroughAndCCancels()
+        {
+            Play.Run(() =>
+            {
+                NewGame();
+                Put(605, 533);
+                Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Gateway));
+                Play.Frame(2);
+                int x = P.Centre.MainX;
+                Fire(Tile(x - 5, 533.5f), 1);
+                Fire(Tile(x - 12, 499.5f), 3);
+                Assert.True(Gateway.list[0].Valid);
+                Assert.Equal(Direction.Right, Gateway.list[0].gates[0].Dirn);
+                Assert.Equal(Direction.Left, Gateway.list[0].gates[1].Dirn);
+                Hold(Keys.A, () => P.Pos.MainY < 510, 80);
+                Assert.True(P.Pos.MainY < 510);
+                Play.Press(Keys.C);
+                Assert.False(Gateway.list[0].GatePlaced);
+                Play.Scene = new Title(false);
+            });
+        }
+
+        [Fact]
+        public void PassingTheBarrierClosesTheGates()
+        {
+            Play.Run(() =>
+            {
+                NewGame();
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.NormalGateway);
+                Put(641, 533);
+                Fire(Tile(636, 533.5f), 1);
+                Assert.True(Gateway.list[0].GatePlaced);
+                Hold(Keys.D, () => P.Pos.MainX > 646, 60);
+                Assert.True(P.Pos.MainX > 646);
+                Assert.False(Gateway.list[0].GatePlaced);
+                Play.Scene = new Title(false);
+            });
+        }
+
+        [Fact]
+        public void PermaGatePairOpensWhenSteppedOnLeadsUpAndClosesFromAFewTilesAway()
+        {
+            Play.Run(() => FullGame(() =>
+            {
+                NewGame();
+                Put(792, 533);
+                Assert.False(Gateway.list[4].GatePlaced);
+                Hold(Keys.D, () => Gateway.list[4].Valid, 40);
+                Assert.Contains(1618, GameProgress.SaveGame.ActivePermaGates);
+                Hold(Keys.D, () => P.Pos.MainY < 330, 40);
+                Assert.True(P.Pos.MainY < 330);
+                Assert.True(Gateway.list[4].Valid);
+                Put(1039, 319);
+                Assert.False(Gateway.list[4].GatePlaced);
+            }));
+        }
+
+        [Fact]
+        public void TimeGunLeadsBackInTimeWhereTheEchoReplaysAndTouchingItIsAParadox()
+        {
+            Play.Run(() => FullGame(() =>
+            {
+                NewGame();
+                Put(761, 533);
+                Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Time), 40);
+                Play.Press(Keys.D3);
+                Assert.Equal((int)GateSelector.Type.TimeTravel, GateSelector.Selected);
+                Play.Frame(6);
+                Vector start = P.Pos;
+                Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 1);
+                Gateway time = Gateway.list[2];
+                Assert.NotNull(time.gates[0]);
+                Assert.True(Global.timetravel);
+                int t0 = time.gates[0].Time.Value;
+                Play.Frame(40);
+                Hold(Keys.A, () => P.Pos.MainX < start.MainX - 5, 40);
+                Play.Frame(8);
+                Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 3);
+                int t1 = time.gates[1].Time.Value;
+                for (int i = 0; i < 30 && P.TimeLoops == 0; i++)
+                    Play.Frame();
+                output.WriteLine($"t0 {t0} t1 {t1} now {Global.gametime} loops {P.TimeLoops} pos {P.Pos.MainX},{P.Pos.MainY} start {start.MainX}");
+                Assert.Equal(1, P.TimeLoops);
+                Assert.True(Global.gametime < t1);
+                Hold(Keys.A, () => Effect_Paradox.Active, 30);
+                Assert.True(Effect_Paradox.Active);
+                for (int i = 0; i < 90 && time.GatePlaced; i++)
+                    Play.Frame();
+                Assert.False(time.GatePlaced);
+                Play.Frame(2);
+                Assert.False(Global.timetravel);
+            }));
+        }
+
+        [Fact]
+        public void HelpPointSellsItsVerdictThenItsSolutionAndPlaysIt()
+        {
+            Play.Run(() =>
+            {
+                NewGame();
+                GameProgress.SaveGame.OrbCount = 45;
+                Put(751, 533);
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.True(Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode);
+                Assert.Equal(45, GameProgress.SaveGame.OrbCount);
+            });
+            Play.Run(() => FullGame(() =>
+            {
+                NewGame();
+                HelpPoint point = (HelpPoint)Objects.GetId(360);
+                GameProgress.SaveGame.OrbCount = 45;
+                Put(759, 533);
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.Equal(40, GameProgress.SaveGame.OrbCount);
+                Assert.Equal("CantComplete", Play.Field(point, "state").ToString());
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.TimeGateway);
+                Play.Frame();
+                Assert.Equal("CanComplete", Play.Field(point, "state").ToString());
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.Equal(40, GameProgress.SaveGame.OrbCount);
+                Enemy brain = (Enemy)Objects.GetId(1616);
+                for (int i = 0; i < 3; i++) { brain.LoseLife(); Global.gametime += 20; }
+                Global.gametime += 60;
+                Play.Press(Keys.S);
+                Play.Press(Keys.S);
+                Assert.Equal(0, GameProgress.SaveGame.OrbCount);
+                Assert.Equal("BoughtSolution", Play.Field(point, "state").ToString());
+                Play.Press(Keys.S);
+                Assert.True(InputRecord.Playback);
+                for (int i = 0; i < 60 && InputRecord.Paused; i++)
+                    Play.Frame();
+                int x = P.Pos.x;
+                for (int i = 0; i < 200 && InputRecord.Playback; i++)
+                    Play.Frame();
+                Play.Frame();
+                Assert.False(InputRecord.Playback);
+                Assert.True(P.Pos.x > x + 0x40000);
+                Assert.Equal(-1, (int)Play.Field(P, "recordingid"));
+            }));
+        }
+
+        [Fact]
+        public void GatesStandOnlyOnConcreteWithRoomAndPassingScalesAndTurns()
+        {
+            Play.Run(() =>
+            {
+                Assert.Equal(Map.ValidGatePosFlags.Valid, Global.Map.ValidGatePosition(new Gate(600, 533, Direction.Right, 4)));
+                Assert.Equal(Map.ValidGatePosFlags.Valid, Global.Map.ValidGatePosition(new Gate(610, 500, Direction.Left, 4)));
+                Assert.NotEqual(Map.ValidGatePosFlags.Valid, Global.Map.ValidGatePosition(new Gate(630, 500, Direction.Left, 4)));
+                Assert.NotEqual(Map.ValidGatePosFlags.Valid, Global.Map.ValidGatePosition(new Gate(794, 533, Direction.Right, 4)));
+                Gateway gw = new Gateway(Effect_Gateway.Color.White);
+                gw.gates[0] = new Gate(600, 533, Direction.Right, 6);
+                gw.gates[1] = new Gate(610, 500, Direction.Left, 3);
+                Assert.Equal(0x8000, gw.ScaleDiff(0));
+                Assert.Equal(0x20000, gw.ScaleDiff(1));
+                Assert.Equal(0, gw.NumTurns(0));
+                gw.gates[1] = new Gate(380, 510, Direction.Up, 4);
+                Assert.Equal(1, gw.NumTurns(0));
+            });
+        }
+
+        [Fact]
+        public void TimeGatesExpireAtTheTimeBarsLimit()
+        {
+            Play.Run(() =>
+            {
+                Gateway time = Gateway.list[(int)GateSelector.Type.TimeTravel];
+                int limit = GameProgress.SaveGame.TimeSlipLength;
+                time.gates[0] = new Gate(600, 533, Direction.Right, 4) { Time = 100 };
+                GatewayChecker.GatewayPlaced(GateSelector.Type.TimeTravel, 0);
+                Assert.True(Global.timetravel);
+                Global.gametime = 99 + limit;
+                GatewayChecker.Update();
+                Assert.NotNull(time.gates[0]);
+                Global.gametime = 100 + limit;
+                GatewayChecker.Update();
+                Assert.Null(time.gates[0]);
+                Assert.False(Global.timetravel);
+                time.gates[0] = new Gate(600, 533, Direction.Right, 4) { Time = 100 };
+                time.gates[1] = new Gate(610, 500, Direction.Left, 4) { Time = 150 };
+                GatewayChecker.GatewayPlaced(GateSelector.Type.TimeTravel, 0);
+                Global.gametime = 160;
+                Assert.Equal(110, Gateway.GetOtherTime());
+                Assert.Equal(-50, time.TimeDiff(1));
+                Global.gametime = 200;
+                GatewayChecker.Update();
+                Assert.False(time.Valid);
+                Assert.False(Global.timetravel);
+            });
+        }
+    }
+}
