@@ -31,11 +31,7 @@ namespace Gateways.Tests
             GameProgress.SaveId = 0;
             Global.soundman.SoundVolume = 128;
             Global.soundman.MusicVolume = 128;
-            Input.SetPlayer(null);
-            Global.device = null;
-            Global.usedevice = false;
-            Title title = new Title(false);
-            Play.Scene = title;
+            Title title = Play.StartTitle();
             Play.Frame(2);
             Play.Press(Keys.Enter);
             Play.Frame(2);

@@ -14,51 +14,6 @@ namespace Gateways.Tests
 
         static Player P { get { return Objects.player; } }
 
-        /// <summary>A new game in a fresh slot, with its story bubbles dismissed.</summary>
-        static void NewGame()
-        {
-            GameProgress.DeleteSave(GameProgress.SaveId);
-            Input.SetPlayer(PlayerIndex.One);
-            Play.Scene = new GameScene();
-            for (int i = 0; i < 40; i++)
-            {
-                Play.Frame(2);
-                Dismiss();
-            }
-        }
-
-        /// <summary>Story bubbles stop the world until they are read (Space).</summary>
-        static void Dismiss()
-        {
-            for (int i = 0; i < 20 && Play.Field(Play.Scene, "thoughtbubble") != null; i++)
-                Play.Press(Keys.Space);
-        }
-
-        /// <summary>Holds a key down, frame after frame, until the test holds or the frames run out.</summary>
-        static void Hold(Keys key, Func<bool> until, int frames = 200)
-        {
-            var keys = (System.Collections.Generic.List<Keys>)typeof(Keyboard).GetField("_keys",
-                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            for (int i = 0; i < frames && !until(); i++)
-            {
-                Dismiss();
-                keys.Add(key);
-                Play.Frame();
-                keys.Clear();
-            }
-        }
-
-        /// <summary>Puts the player's feet at a map point; objects far from where the player was wake
-        /// only after a wait that grows with that distance, so all are checked again at once.</summary>
-        static void Put(float x, float y)
-        {
-            P.SetPos(Tile(x, y), 0x10000);
-            Objects.UpdateAllInactiveObjects();
-            Play.Frame(3);
-            Dismiss();
-            Play.Frame(2);
-        }
-
         /// <summary>Points the mouse at a map point (moving it first, which starts mouse aiming) and
         /// clicks a button there (1 left, 3 right).</summary>
         static void Fire(Vector target, int button)
@@ -86,9 +41,9 @@ namespace Gateways.Tests
         {
             Play.Run(() =>
             {
-                NewGame();
-                Put(605, 533);
-                Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Gateway));
+                Play.NewGame();
+                Play.Put(605, 533);
+                Play.Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Gateway));
                 Play.Frame(2);
                 int x = P.Centre.MainX;
                 Fire(Tile(x - 5, 533.5f), 1);
@@ -96,7 +51,7 @@ namespace Gateways.Tests
                 Assert.True(Gateway.list[0].Valid);
                 Assert.Equal(Direction.Right, Gateway.list[0].gates[0].Dirn);
                 Assert.Equal(Direction.Left, Gateway.list[0].gates[1].Dirn);
-                Hold(Keys.A, () => P.Pos.MainY < 510, 80);
+                Play.Hold(Keys.A, () => P.Pos.MainY < 510, 80);
                 Assert.True(P.Pos.MainY < 510);
                 Play.Press(Keys.C);
                 Assert.False(Gateway.list[0].GatePlaced);
@@ -109,12 +64,12 @@ namespace Gateways.Tests
         {
             Play.Run(() =>
             {
-                NewGame();
+                Play.NewGame();
                 GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.NormalGateway);
-                Put(641, 533);
+                Play.Put(641, 533);
                 Fire(Tile(636, 533.5f), 1);
                 Assert.True(Gateway.list[0].GatePlaced);
-                Hold(Keys.D, () => P.Pos.MainX > 646, 60);
+                Play.Hold(Keys.D, () => P.Pos.MainX > 646, 60);
                 Assert.True(P.Pos.MainX > 646);
                 Assert.False(Gateway.list[0].GatePlaced);
                 Play.Scene = new Title(false);
@@ -126,15 +81,15 @@ namespace Gateways.Tests
         {
             Play.Run(() => FullGame(() =>
             {
-                NewGame();
-                Put(792, 533);
+                Play.NewGame();
+                Play.Put(792, 533);
                 Assert.False(Gateway.list[4].GatePlaced);
-                Hold(Keys.D, () => Gateway.list[4].Valid, 40);
+                Play.Hold(Keys.D, () => Gateway.list[4].Valid, 40);
                 Assert.Contains(1618, GameProgress.SaveGame.ActivePermaGates);
-                Hold(Keys.D, () => P.Pos.MainY < 330, 40);
+                Play.Hold(Keys.D, () => P.Pos.MainY < 330, 40);
                 Assert.True(P.Pos.MainY < 330);
                 Assert.True(Gateway.list[4].Valid);
-                Put(1039, 319);
+                Play.Put(1039, 319);
                 Assert.False(Gateway.list[4].GatePlaced);
             }));
         }
@@ -144,9 +99,9 @@ namespace Gateways.Tests
         {
             Play.Run(() => FullGame(() =>
             {
-                NewGame();
-                Put(761, 533);
-                Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Time), 40);
+                Play.NewGame();
+                Play.Put(761, 533);
+                Play.Hold(Keys.D, () => GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Time), 40);
                 Play.Press(Keys.D3);
                 Assert.Equal((int)GateSelector.Type.TimeTravel, GateSelector.Selected);
                 Play.Frame(6);
@@ -157,7 +112,7 @@ namespace Gateways.Tests
                 Assert.True(Global.timetravel);
                 int t0 = time.gates[0].Time.Value;
                 Play.Frame(40);
-                Hold(Keys.A, () => P.Pos.MainX < start.MainX - 5, 40);
+                Play.Hold(Keys.A, () => P.Pos.MainX < start.MainX - 5, 40);
                 Play.Frame(8);
                 Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 3);
                 int t1 = time.gates[1].Time.Value;
@@ -166,7 +121,7 @@ namespace Gateways.Tests
                 output.WriteLine($"t0 {t0} t1 {t1} now {Global.gametime} loops {P.TimeLoops} pos {P.Pos.MainX},{P.Pos.MainY} start {start.MainX}");
                 Assert.Equal(1, P.TimeLoops);
                 Assert.True(Global.gametime < t1);
-                Hold(Keys.A, () => Effect_Paradox.Active, 30);
+                Play.Hold(Keys.A, () => Effect_Paradox.Active, 30);
                 Assert.True(Effect_Paradox.Active);
                 for (int i = 0; i < 90 && time.GatePlaced; i++)
                     Play.Frame();
@@ -181,9 +136,9 @@ namespace Gateways.Tests
         {
             Play.Run(() =>
             {
-                NewGame();
+                Play.NewGame();
                 GameProgress.SaveGame.OrbCount = 45;
-                Put(751, 533);
+                Play.Put(751, 533);
                 Play.Press(Keys.S);
                 Play.Press(Keys.S);
                 Assert.True(Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode);
@@ -191,10 +146,10 @@ namespace Gateways.Tests
             });
             Play.Run(() => FullGame(() =>
             {
-                NewGame();
+                Play.NewGame();
                 HelpPoint point = (HelpPoint)Objects.GetId(360);
                 GameProgress.SaveGame.OrbCount = 45;
-                Put(759, 533);
+                Play.Put(759, 533);
                 Play.Press(Keys.S);
                 Play.Press(Keys.S);
                 Assert.Equal(40, GameProgress.SaveGame.OrbCount);

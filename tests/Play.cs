@@ -109,6 +109,62 @@ namespace Gateways.Tests
             Press(1, held);
         }
 
+        /// <summary>The title as the game shows it at start: no player, no storage device chosen.</summary>
+        public static Title StartTitle()
+        {
+            Input.SetPlayer(null);
+            Global.device = null;
+            Global.usedevice = false;
+            Title title = new Title(false);
+            Scene = title;
+            return title;
+        }
+
+        /// <summary>A new game in a fresh slot, once its story bubbles are read and no other has
+        /// followed for 100 frames.</summary>
+        public static void NewGame()
+        {
+            GameProgress.DeleteSave(GameProgress.SaveId);
+            Input.SetPlayer(PlayerIndex.One);
+            Scene = new GameScene();
+            for (int i = 0, quiet = 0; i < 100 && quiet < 100; i++)
+            {
+                Frame(20);
+                quiet = (bool)Field(Scene, "firstupdate") && Field(Scene, "thoughtbubble") == null ? quiet + 20 : 0;
+                Dismiss();
+            }
+        }
+
+        /// <summary>Story bubbles stop the world until they are read (Space).</summary>
+        public static void Dismiss()
+        {
+            for (int i = 0; i < 20 && Field(Scene, "thoughtbubble") != null; i++)
+                Press(Keys.Space);
+        }
+
+        /// <summary>Holds a key down, frame after frame, until the test holds or the frames run out.</summary>
+        public static void Hold(Keys key, Func<bool> until, int frames = 200)
+        {
+            for (int i = 0; i < frames && !until(); i++)
+            {
+                Dismiss();
+                keys.Add(key);
+                Frame();
+                keys.Clear();
+            }
+        }
+
+        /// <summary>Puts the player's feet at a tile point; objects far from where the player was
+        /// wake only after a wait that grows with that distance, so all are checked again at once.</summary>
+        public static void Put(float x, float y)
+        {
+            Objects.player.SetPos(new Vector(x * 65536, y * 65536), 0x10000);
+            Objects.UpdateAllInactiveObjects();
+            Frame(3);
+            Dismiss();
+            Frame(2);
+        }
+
         /// <summary>Moves the X pointer to a point of the game's window and presses or lets go
         /// of a mouse button there, then pumps SDL's events: frames run without SDL's event loop,
         /// and SDL reads the X pointer again only once it has seen the pointer's events.</summary>

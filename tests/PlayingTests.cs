@@ -16,10 +16,7 @@ namespace Gateways.Tests
         /// <summary>Title, Enter for START, Enter on slot 1, Enter on Start game (a fresh slot unless continuing).</summary>
         static GameScene StartGame(bool fresh = true)
         {
-            Input.SetPlayer(null);
-            Global.device = null;
-            Global.usedevice = false;
-            Play.Scene = new Title(false);
+            Play.StartTitle();
             Play.Frame(3);
             Play.Press(Keys.Enter);
             Play.Frame(2);

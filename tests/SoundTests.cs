@@ -17,24 +17,6 @@ namespace Gateways.Tests
             return ((Cue[])Play.Field(Global.soundman, "cuelist")).Count(c => c != null && c.Name == name && (c.IsPlaying || c.IsStopped));
         }
 
-        /// <summary>A new game from a fresh slot; Space closes the story bubbles of the start.</summary>
-        static void NewGame()
-        {
-            GameProgress.DeleteSave(GameProgress.SaveId);
-            Play.Scene = new GameScene();
-            // Done once no bubble has shown for 100 frames: a closed bubble may be followed by
-            // another story trigger.
-            for (int i = 0, quiet = 0; i < 100 && quiet < 100; i++)
-            {
-                Play.Frame(20);
-                quiet += 20;
-                if (!(bool)Play.Field(Play.Scene, "firstupdate") || Play.Field(Play.Scene, "thoughtbubble") != null)
-                    quiet = 0;
-                if (Play.Field(Play.Scene, "thoughtbubble") != null)
-                    Play.Press(Keys.Space);
-            }
-        }
-
         [Fact]
         public void MenuKeysAndAJumpStartTheirCues()
         {
@@ -43,9 +25,7 @@ namespace Gateways.Tests
                 try
                 {
                     Assert.NotNull(Play.Field(Global.soundman, "soundBank"));
-                    Input.SetPlayer(null);
-                    Global.device = null;
-                    Play.Scene = new Title(false);
+                    Play.StartTitle();
                     Play.Press(Keys.Enter);
                     Play.Frame(10);
                     Play.Press(Keys.Enter);
@@ -53,7 +33,7 @@ namespace Gateways.Tests
                     int change = Started("Menu_Change");
                     Play.Press(Keys.Down);
                     Assert.Equal(change + 1, Started("Menu_Change"));
-                    NewGame();
+                    Play.NewGame();
                     Play.Frame(30);
                     int jump = Started("Jump");
                     Play.Press(Keys.Space);
@@ -70,7 +50,7 @@ namespace Gateways.Tests
             {
                 try
                 {
-                    NewGame();
+                    Play.NewGame();
                     // The Machine (Whirring_Computer, a loop) is far off in the end room; a
                     // gateway joins a wall beside the player to a wall beside the machine.
                     Vector source = Objects.GetId(1364).Centre;
@@ -106,7 +86,7 @@ namespace Gateways.Tests
             {
                 try
                 {
-                    NewGame();
+                    Play.NewGame();
                     Play.Frame(200);
                     // The start (tile 557, 533) is in the middle area.
                     Assert.Same(ContentStore.Music.ingame[1], MediaPlayer.Queue.ActiveSong);

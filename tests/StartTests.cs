@@ -25,10 +25,7 @@ namespace Gateways.Tests
         {
             Play.Run(() =>
             {
-                Input.SetPlayer(null);
-                Global.device = null;
-                Title title = new Title(false);
-                Play.Scene = title;
+                Title title = Play.StartTitle();
                 Play.Frame(3);
                 Assert.Null(Play.Field(title, "loadmenu"));
                 Play.Press(Keys.Enter);
