@@ -51,9 +51,40 @@ namespace Gateways.Tests
             get { return (int)Play.Field(Objects.player, "lives"); }
         }
 
+        static int Hits(int enemy)
+        {
+            return ((System.Collections.Generic.List<int>)Play.Field(Objects.GetId(enemy), "hittimes")).Count;
+        }
+
+        /// <summary>Stands the player still for 20 safe frames (the spikes' respawn places), then walks right.</summary>
+        static void WalkFrom(float x, Func<bool> until, int frames = 200)
+        {
+            Play.Put(x, 533);
+            Play.Frame(20);
+            Play.Hold(Keys.D, until, frames);
+        }
+
+        static void Stomp(int enemy)
+        {
+            for (int i = 0; i < 5 && Hits(enemy) == 0; i++)
+            {
+                Play.Put(Objects.GetId(enemy).Centre.x / (float)TILE, 527);
+                Play.Frame(10);
+            }
+        }
+
         static object Static(Type type, string name)
         {
             return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        /// <summary>A wheel notch, added where SDL's wheel events land (SdlRunLoop, which frames run
+        /// here do not call, so an xdotool click 4/5 never reaches the game).</summary>
+        static void Wheel(int notches)
+        {
+            FieldInfo scroll = typeof(Mouse).GetField("ScrollY", BindingFlags.NonPublic | BindingFlags.Static);
+            scroll.SetValue(null, (int)scroll.GetValue(null) + notches * 120);
+            Play.Frame(2);
         }
 
         static void Finish()
@@ -171,6 +202,12 @@ namespace Gateways.Tests
                 Play.Press(Keys.Space);
                 Play.Frame(60);
                 Assert.InRange(map.centre.x, x - TILE, x + TILE);
+                int scale = (int)Static(typeof(MapScreen), "mapscale");
+                Wheel(1);   // wheel up zooms in
+                Assert.True((int)Static(typeof(MapScreen), "mapscale") > scale);
+                Wheel(-1);
+                Wheel(-1);
+                Assert.True((int)Static(typeof(MapScreen), "mapscale") < scale);
                 Play.Press(Keys.M);
                 for (int i = 0; i < 300 && (bool)Play.Field(scene, "mapscreen"); i++)
                     Play.Frame();
@@ -198,6 +235,109 @@ namespace Gateways.Tests
                 Play.Press(30, Keys.D);
                 Play.Frame(60);
                 Assert.DoesNotContain(orbbox, Objects.renderlist);
+                Finish();
+            });
+        }
+
+        [Fact]
+        public void SpikesCostALifeEachAndWithNoneLeftTheScreenFadesAndReloadsAtTheSavePoint()
+        {
+            Play.Run(() =>
+            {
+                GameScene scene = Playing();
+                WalkFrom(611, () => Lives < 3, 100);
+                Assert.Equal(2, Lives);
+                Assert.Equal(611, Objects.player.Centre.MainX);   // back where it last stood safely
+                Play.Frame();
+                Play.Hold(Keys.D, () => Lives < 2, 100);
+                Play.Frame();
+                Play.Hold(Keys.D, () => Lives < 1, 100);
+                Assert.True(Objects.player.Dead);
+                Play.Frame(75);
+                Assert.InRange((int)Play.Field(scene, "deadtimer"), 70, 80);   // Draw fades by it
+                Assert.Equal(612, Objects.player.Centre.MainX);
+                Play.Frame(80);
+                Assert.False(Objects.player.Dead);
+                Assert.Equal(3, Lives);
+                Assert.Equal(557, Objects.player.Centre.MainX);   // save point 344
+                Finish();
+            });
+        }
+
+        [Fact]
+        public void EnemiesMoveAStompCostsTheEnemyALifeAndASideHitCostsThePlayerOne()
+        {
+            Play.Run(() =>
+            {
+                Playing();
+                Play.Put(640, 533);
+                Vector robot = Objects.GetId(1632).Pos;
+                Play.Frame(30);
+                Assert.NotEqual(robot, Objects.GetId(1632).Pos);
+                Stomp(1632);
+                Assert.Equal(1, Hits(1632));
+                Assert.Equal(3, Lives);
+                WalkFrom(654, () => Lives < 3, 150);
+                Assert.Equal(2, Lives);
+                Assert.Equal(0, Hits(1633));
+                Play.Frame(5);
+                Assert.True(Objects.player.Centre.x < Objects.GetId(1633).Centre.x - TILE);   // knocked back
+                Finish();
+            });
+        }
+
+        [Fact]
+        public void WalkingOverAnOrbCountsItAndOverAPowerUpSavesShowsItsScreenAndSelectsItsGun()
+        {
+            Play.Run(() =>
+            {
+                GameScene scene = Playing();
+                Play.Hold(Keys.D, () => GameProgress.SaveGame.OrbCount > 0);
+                Assert.Equal(1, GameProgress.SaveGame.OrbCount);
+                Play.Frame(2);
+                Assert.Equal(1, (int)Play.Field(Play.Field(scene, "renderer"), "orbdisplay"));
+                Assert.Contains((OrbSwoosh[])Static(typeof(OrbSwoosh), "swooshes"), s => (Convert.ToInt32(Play.Field(s, "flags")) & 4) != 0);   // Active
+                WalkFrom(693, () => GameProgress.SaveGame.SavePointId != 344);
+                Assert.Equal(1603, GameProgress.SaveGame.SavePointId);
+                Assert.True(GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Scaling));
+                Assert.NotNull(Static(typeof(PowerUpScreen), "slideon"));
+                Assert.Equal(1, GateSelector.Selected);
+                Finish();
+            });
+        }
+
+        [Fact]
+        public void ASavePointHealsAndSavesAndContinueStartsThereWithWhatWasCollected()
+        {
+            Play.Run(() =>
+            {
+                Playing();
+                Stomp(1633);
+                Play.Frame(70);
+                Assert.Contains(1633, GameProgress.SaveGame.DeletedObjects);   // gone after its death time
+                WalkFrom(606, () => Lives < 3, 100);   // over the gun 193, which saves, into the spikes
+                Play.Put(700, 533);
+                Play.Frame(60);   // away from any save point as long as the walk here takes
+                Play.Hold(Keys.D, () => GameProgress.SaveGame.SavePointId == 348, 60);
+                Assert.Equal(348, GameProgress.SaveGame.SavePointId);
+                Assert.Equal(3, Lives);
+                GameProgress.SaveGame.autosave = false;
+                Play.Put(556, 533);   // save point 344: with autosave off only S saves
+                Play.Frame(60);
+                Assert.Equal(348, GameProgress.SaveGame.SavePointId);
+                Play.Press(Keys.S);
+                Assert.Equal(344, GameProgress.SaveGame.SavePointId);
+                GameProgress.SaveGame.autosave = true;
+                Play.Put(700, 533);
+                Play.Frame(60);
+                Play.Hold(Keys.D, () => GameProgress.SaveGame.SavePointId == 348, 60);
+                ((Thread)Static(typeof(GameProgress), "savethread")).Join();
+                StartGame(false);
+                Assert.Equal(705, Objects.player.Centre.MainX);
+                Assert.Equal(533, (Objects.player.Pos + Objects.player.Size).MainY);
+                Assert.Equal(1, GameProgress.SaveGame.EnemiesKilled);
+                Assert.DoesNotContain(Objects.GetId(1633), Objects.enemies);
+                Assert.True(GameProgress.SaveGame.HasCollected(GameProgress.MajorItem.Gateway));
                 Finish();
             });
         }
