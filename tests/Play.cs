@@ -124,6 +124,13 @@ namespace Gateways.Tests
         /// followed for 100 frames.</summary>
         public static void NewGame()
         {
+            // The storage device is chosen when START is pressed at the title.
+            if (Global.device == null)
+            {
+                StartTitle();
+                Press(Keys.Enter);
+                Frame(2);
+            }
             GameProgress.DeleteSave(GameProgress.SaveId);
             Input.SetPlayer(PlayerIndex.One);
             Scene = new GameScene();
