@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -28,6 +29,14 @@ namespace Gateways.Tests
         }
 
         static Vector Tile(float x, float y) { return new Vector(x * 65536, y * 65536); }
+
+        /// <summary>Turns the mouse wheel by notches (up is positive), where SDL's wheel events land, for a frame.</summary>
+        static void Wheel(int notches)
+        {
+            FieldInfo scroll = typeof(Mouse).GetField("ScrollY", BindingFlags.NonPublic | BindingFlags.Static);
+            scroll.SetValue(null, (int)scroll.GetValue(null) + notches * 120);
+            Play.Frame();
+        }
 
         /// <summary>Trial mode off for the body (the level's right part), back on after it.</summary>
         static void FullGame(Action body)
@@ -229,6 +238,137 @@ namespace Gateways.Tests
                 Assert.False(time.Valid);
                 Assert.False(Global.timetravel);
             });
+        }
+        [Fact]
+        public void NumberKeysAndTheWheelChooseAGun()
+        {
+            Play.Run(() =>
+            {
+                Play.NewGame();
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.RotateGateway);
+                Play.Press(Keys.D4);
+                Assert.Equal((int)GateSelector.Type.Rotating, GateSelector.Selected);
+                Play.Press(Keys.D2);
+                Assert.Equal((int)GateSelector.Type.Scaling, GateSelector.Selected);
+                Wheel(-1);
+                Assert.Equal((int)GateSelector.Type.TimeTravel, GateSelector.Selected);
+                Wheel(1);
+                Wheel(1);
+                Assert.Equal((int)GateSelector.Type.Normal, GateSelector.Selected);
+                Wheel(1);
+                Assert.Equal((int)GateSelector.Type.Rotating, GateSelector.Selected);
+                Play.Press(Keys.D1);
+                Assert.Equal((int)GateSelector.Type.Normal, GateSelector.Selected);
+                Play.Scene = new Title(false);
+            });
+        }
+
+        [Fact]
+        public void ScalingGunHalvesThePlayerForThePocketAndDoublesItBack()
+        {
+            Play.Run(() =>
+            {
+                Play.NewGame();
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.ScalingGateway);
+                Play.Put(381, 533);
+                Play.Hold(Keys.A, () => false, 10);
+                Assert.True(P.Pos.x >= 380 << 16);
+                Play.Put(388, 533);
+                Play.Press(Keys.D2);
+                Fire(Tile(386, 521), 1);
+                Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 3);
+                Gateway scaling = Gateway.list[(int)GateSelector.Type.Scaling];
+                Assert.Equal(3, scaling.gates[0].Length);
+                Assert.Equal(6, scaling.gates[1].Length);
+                for (int i = 0; i < 30 && P.Scale != 0x8000; i++) Play.Frame();
+                Assert.Equal(0x8000, P.Scale);
+                int orbs = GameProgress.SaveGame.OrbCount;
+                Play.Hold(Keys.A, () => GameProgress.SaveGame.OrbCount > orbs, 150);
+                Assert.True(P.Pos.x < 378 << 16);
+                Play.Hold(Keys.D, () => P.Pos.x > 381 << 16, 60);
+                Fire(Tile(383, 521), 3);
+                Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 1);
+                for (int i = 0; i < 30 && P.Scale != 0x10000; i++) Play.Frame();
+                Assert.Equal(0x10000, P.Scale);
+                Assert.True(P.Pos.y < 510 << 16);
+                Play.Scene = new Title(false);
+            });
+        }
+
+        [Fact]
+        public void RotatingGunTurnsGravityToTheExitGatesSideAndCTurnsItBack()
+        {
+            Play.Run(() =>
+            {
+                Play.NewGame();
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.RotateGateway);
+                Play.Put(385, 533);
+                Play.Press(Keys.D4);
+                Fire(Tile(382, 524), 3);
+                Fire(Tile(P.Centre.MainX + 0.5f, 533.5f), 1);
+                for (int i = 0; i < 30 && P.Up == Direction.Up; i++)
+                    Play.Frame();
+                // Out of the left wall's gate, which faces right, the player falls to the right.
+                Assert.Equal(Direction.Left, P.Up);
+                Vector exit = P.Pos;
+                Play.Frame(4);
+                Assert.Equal(exit.y, P.Pos.y);
+                Assert.True(P.Pos.x > exit.x + 0x10000);
+                // Upright again, the player keeps its way through the world.
+                int x = P.Centre.x;
+                Play.Press(Keys.C);
+                Play.Frame(4);
+                Assert.Equal(Direction.Up, P.Up);
+                Assert.True(P.Centre.x > x + 0x18000);
+                Play.Scene = new Title(false);
+            });
+        }
+
+        [Fact]
+        public void MultigunKeepsTheGatesOfEveryGunOpen()
+        {
+            Play.Run(() => FullGame(() =>
+            {
+                Play.NewGame();
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.RotateGateway);
+                Play.Put(1042, 319);
+                Fire(Tile(1036, 319.5f), 1);
+                Play.Press(Keys.D2);
+                Assert.False(Gateway.list[0].GatePlaced);
+                Play.Press(Keys.D1);
+                Play.Hold(Keys.D, () => GameProgress.SaveGame.MultiGun, 40);
+                Fire(Tile(1036, 319.5f), 1);
+                Play.Press(Keys.D2);
+                Fire(Tile(1060, 319.5f), 1);
+                Play.Press(Keys.D4);
+                Fire(Tile(1070, 289.5f), 1);
+                Assert.True(Gateway.list[0].GatePlaced && Gateway.list[1].GatePlaced && Gateway.list[3].GatePlaced);
+            }));
+        }
+
+        [Fact]
+        public void ExtraTimeAndEchoPickupsRaiseTheTimeGunsLimits()
+        {
+            Play.Run(() => FullGame(() =>
+            {
+                Play.NewGame();
+                int slip = GameProgress.SaveGame.TimeSlipLength, echoes = GameProgress.SaveGame.PastEchoes;
+                Play.Put(389, 533);
+                Play.Hold(Keys.A, () => GameProgress.SaveGame.TimeExtendsFound > 0, 40);
+                Play.Put(1050, 319);
+                Play.Hold(Keys.D, () => GameProgress.SaveGame.EchoesFound > 0, 40);
+                Assert.Equal(slip + 200, GameProgress.SaveGame.TimeSlipLength);
+                Assert.Equal(echoes + 1, GameProgress.SaveGame.PastEchoes);
+                Gateway time = Gateway.list[(int)GateSelector.Type.TimeTravel];
+                time.gates[0] = new Gate(1040, 319, Direction.Right, 4) { Time = Global.gametime };
+                GatewayChecker.GatewayPlaced(GateSelector.Type.TimeTravel, 0);
+                Global.gametime += slip;
+                GatewayChecker.Update();
+                Assert.NotNull(time.gates[0]);
+                Global.gametime += 200;
+                GatewayChecker.Update();
+                Assert.Null(time.gates[0]);
+            }));
         }
     }
 }
