@@ -30,14 +30,6 @@ namespace Gateways.Tests
 
         static Vector Tile(float x, float y) { return new Vector(x * 65536, y * 65536); }
 
-        /// <summary>Turns the mouse wheel by notches (up is positive), where SDL's wheel events land, for a frame.</summary>
-        static void Wheel(int notches)
-        {
-            FieldInfo scroll = typeof(Mouse).GetField("ScrollY", BindingFlags.NonPublic | BindingFlags.Static);
-            scroll.SetValue(null, (int)scroll.GetValue(null) + notches * 120);
-            Play.Frame();
-        }
-
         /// <summary>Trial mode off for the body (the level's right part), back on after it.</summary>
         static void FullGame(Action body)
         {
@@ -250,12 +242,12 @@ namespace Gateways.Tests
                 Assert.Equal((int)GateSelector.Type.Rotating, GateSelector.Selected);
                 Play.Press(Keys.D2);
                 Assert.Equal((int)GateSelector.Type.Scaling, GateSelector.Selected);
-                Wheel(-1);
+                Play.Wheel(-1);
                 Assert.Equal((int)GateSelector.Type.TimeTravel, GateSelector.Selected);
-                Wheel(1);
-                Wheel(1);
+                Play.Wheel(1);
+                Play.Wheel(1);
                 Assert.Equal((int)GateSelector.Type.Normal, GateSelector.Selected);
-                Wheel(1);
+                Play.Wheel(1);
                 Assert.Equal((int)GateSelector.Type.Rotating, GateSelector.Selected);
                 Play.Press(Keys.D1);
                 Assert.Equal((int)GateSelector.Type.Normal, GateSelector.Selected);

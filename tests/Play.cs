@@ -172,6 +172,15 @@ namespace Gateways.Tests
             Frame(2);
         }
 
+        /// <summary>Turns the mouse wheel by notches (up is positive), where SDL's wheel events
+        /// land, since frames run without SDL's event loop.</summary>
+        public static void Wheel(int notches)
+        {
+            FieldInfo scroll = typeof(Microsoft.Xna.Framework.Input.Mouse).GetField("ScrollY", Hidden);
+            scroll.SetValue(null, (int)scroll.GetValue(null) + notches * 120);
+            Frame();
+        }
+
         /// <summary>Moves the X pointer to a point of the game's window and presses or lets go
         /// of a mouse button there, then pumps SDL's events: frames run without SDL's event loop,
         /// and SDL reads the X pointer again only once it has seen the pointer's events.</summary>

@@ -78,15 +78,6 @@ namespace Gateways.Tests
             return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
-        /// <summary>A wheel notch, added where SDL's wheel events land (SdlRunLoop, which frames run
-        /// here do not call, so an xdotool click 4/5 never reaches the game).</summary>
-        static void Wheel(int notches)
-        {
-            FieldInfo scroll = typeof(Mouse).GetField("ScrollY", BindingFlags.NonPublic | BindingFlags.Static);
-            scroll.SetValue(null, (int)scroll.GetValue(null) + notches * 120);
-            Play.Frame(2);
-        }
-
         static void Finish()
         {
             ((Thread)Static(typeof(GameProgress), "savethread"))?.Join();
@@ -203,10 +194,13 @@ namespace Gateways.Tests
                 Play.Frame(60);
                 Assert.InRange(map.centre.x, x - TILE, x + TILE);
                 int scale = (int)Static(typeof(MapScreen), "mapscale");
-                Wheel(1);   // wheel up zooms in
+                Play.Wheel(1);   // wheel up zooms in
+                Play.Frame();
                 Assert.True((int)Static(typeof(MapScreen), "mapscale") > scale);
-                Wheel(-1);
-                Wheel(-1);
+                Play.Wheel(-1);
+                Play.Frame();
+                Play.Wheel(-1);
+                Play.Frame();
                 Assert.True((int)Static(typeof(MapScreen), "mapscale") < scale);
                 Play.Press(Keys.M);
                 for (int i = 0; i < 300 && (bool)Play.Field(scene, "mapscreen"); i++)
