@@ -28,9 +28,8 @@ namespace Gateways.Tests
         /// <summary>Stands the player's feet at the tile point and lets the objects there wake.</summary>
         static void Put(float x, float y)
         {
-            Objects.player.SetPos(new Vector(x * 65536, y * 65536), 65536);
-            Objects.UpdateAllInactiveObjects();
-            Play.Frame(30);
+            Play.Put(x, y);
+            Play.Frame(25);
         }
 
         static bool On(int id) { return ((Activator)Objects.GetId(id)).IsActive(Global.gametime); }
