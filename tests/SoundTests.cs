@@ -10,11 +10,17 @@ namespace Gateways.Tests
     /// <summary>Sound effects through the real XACT banks, and the music choice.</summary>
     public class SoundTests
     {
-        /// <summary>Cues of this name that the sound manager has started (playing or played out:
-        /// a silent 0.25 s placeholder may end within a slow frame).</summary>
-        static int Started(string name)
+        static Cue[] Cues
         {
-            return ((Cue[])Play.Field(Global.soundman, "cuelist")).Count(c => c != null && c.Name == name && (c.IsPlaying || c.IsStopped));
+            get { return ((Cue[])Play.Field(Global.soundman, "cuelist")).ToArray(); }
+        }
+
+        /// <summary>Whether the sound manager has started a new cue of this name since the
+        /// snapshot (a new slot of its ring of cues; the ring reuses slots, so counting names by
+        /// slot can miss a new cue that took the slot of an old one of the same name).</summary>
+        static bool Started(Cue[] before, string name)
+        {
+            return Cues.Any(c => c != null && c.Name == name && !before.Contains(c));
         }
 
         [Fact]
@@ -30,14 +36,14 @@ namespace Gateways.Tests
                     Play.Frame(10);
                     Play.Press(Keys.Enter);
                     Play.Frame(10);
-                    int change = Started("Menu_Change");
+                    Cue[] before = Cues;
                     Play.Press(Keys.Down);
-                    Assert.Equal(change + 1, Started("Menu_Change"));
+                    Assert.True(Started(before, "Menu_Change"));
                     Play.NewGame();
                     Play.Frame(30);
-                    int jump = Started("Jump");
+                    before = Cues;
                     Play.Press(Keys.Space);
-                    Assert.Equal(jump + 1, Started("Jump"));
+                    Assert.True(Started(before, "Jump"));
                 }
                 finally { Play.Scene = new Title(false); }
             });
