@@ -16,6 +16,9 @@ namespace Gateways.Tests
     {
         const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static;
 
+        /// <summary>Each test starts from fresh slots on disk, whatever a test of another class saved.</summary>
+        public FrontEndTests() { Play.Run(Fresh); }
+
         /// <summary>Waits for the save thread, so the file on disk is whole.</summary>
         static void Saved()
         {

@@ -124,13 +124,7 @@ namespace Gateways.Tests
         /// followed for 100 frames.</summary>
         public static void NewGame()
         {
-            // The storage device is chosen when START is pressed at the title.
-            if (Global.device == null)
-            {
-                StartTitle();
-                Press(Keys.Enter);
-                Frame(2);
-            }
+            ChooseDevice();
             GameProgress.DeleteSave(GameProgress.SaveId);
             Input.SetPlayer(PlayerIndex.One);
             Scene = new GameScene();
@@ -139,6 +133,18 @@ namespace Gateways.Tests
                 Frame(20);
                 quiet = (bool)Field(Scene, "firstupdate") && Field(Scene, "thoughtbubble") == null ? quiet + 20 : 0;
                 Dismiss();
+            }
+        }
+
+        /// <summary>The storage device is chosen when START is pressed at the title; without one,
+        /// a save waits for it and the next save waits for that one.</summary>
+        public static void ChooseDevice()
+        {
+            if (Global.device == null)
+            {
+                StartTitle();
+                Press(Keys.Enter);
+                Frame(2);
             }
         }
 

@@ -14,6 +14,7 @@ namespace Gateways.Tests
     {
         static void NewGame()
         {
+            Play.ChooseDevice();
             Input.SetPlayer(PlayerIndex.One);
             GameProgress.DeleteSave(GameProgress.SaveId);
             // Story bubbles and tutorial boxes are other issues' work: seen, so none stops play.
