@@ -135,6 +135,38 @@ namespace Gateways.Tests
             });
         }
 
+        /// <summary>Holds the mirror out with Q, aimed by the mouse while Q is held, and lets it
+        /// snap to its step when Q is let go.</summary>
+        static Mirror HoldMirror()
+        {
+            Play.Press(Keys.Q);
+            Mouse.SetPosition(Global.screenWidth - 100, Global.screenHeight / 2 + 64);
+            Play.Press(40, Keys.Q);
+            Play.Frame(5);
+            return (Mirror)Play.Field(Objects.player, "mirror");
+        }
+
+        [Fact]
+        public void MirrorHeldUnderTheBeamReflectsItIntoItsSwitch()
+        {
+            Play.Run(() =>
+            {
+                NewGame();
+                GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.Mirror);
+                // Facing right with the centre at 724.4, the mirror sits at (725, 531.5) in the beam.
+                Put(724.4f, 533);
+                Assert.False(On(1610));
+                Mirror mirror = HoldMirror();
+                Assert.Same(Objects.GetId(1609), mirror.HitBy);
+                Assert.Contains(mirror, Objects.renderlist);
+                Assert.True(On(1610));
+                Play.Frame(60);
+                Assert.True(Open(1611));
+                Mouse.SetPosition(640, 360);
+                End();
+            });
+        }
+
         [Fact]
         public void MirrorReflectsTheBeamFromAGatewayIntoItsSwitch()
         {
@@ -142,34 +174,35 @@ namespace Gateways.Tests
             {
                 NewGame();
                 GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.Mirror);
-                // The beam goes up into a ceiling gate and comes out of a floor gate at x 730.
-                Gateway.list[0].SetGate(new Gate(726, 500, Direction.Left, 4), 0);
-                Gateway.list[0].SetGate(new Gate(727, 533, Direction.Right, 4), 1);
-                Put(730.8f, 533);
-                Play.Press(2, Keys.A);
+                // The beam goes down into a floor gate under the laser and comes out of a ceiling
+                // gate at x 733, down onto the mirror held there.
+                Gateway.list[0].SetGate(new Gate(723, 533, Direction.Right, 4), 0);
+                Gateway.list[0].SetGate(new Gate(735, 500, Direction.Left, 4), 1);
+                Put(732.4f, 533);
                 Assert.False(On(1610));
-                Play.Press(Keys.Q);
-                Play.Frame(5);
-                Mirror mirror = (Mirror)Play.Field(Objects.player, "mirror");
+                Mirror mirror = HoldMirror();
                 Assert.Same(Objects.GetId(1609), mirror.HitBy);
-                Assert.Contains(mirror, Objects.renderlist);
                 Assert.True(On(1610));
-                Play.Frame(60);
-                Assert.True(Open(1611));
+                Mouse.SetPosition(640, 360);
                 End();
             });
         }
 
         [Fact]
-        public void PlatformCarriesThePlayer()
+        public void AJumpFromTheFloorLandsOnThePlatformWhichCarriesThePlayer()
         {
             Play.Run(() =>
             {
                 NewGame();
-                Put(455, 533);
                 GameObject platform = Objects.GetId(1624);
-                Objects.player.SetPos(new Vector(platform.Centre.x, platform.Pos.y), 65536);
-                Play.Frame();
+                // Just right of the platform's right turn; it comes back to within a tile.
+                Put(460, 533);
+                for (int i = 0; i < 1000 && platform.Pos.x + platform.Size.x < 457 * 65536; i++)
+                    Play.Frame();
+                // A held jump rises about 5.3 tiles, over the platform's top 5 tiles up.
+                Play.Press(30, Keys.Space, Keys.A);
+                Play.Frame(30);
+                Assert.Equal(platform.Pos.y, Objects.player.Pos.y + Objects.player.Size.y);
                 int p0 = platform.Pos.x, x0 = Objects.player.Pos.x;
                 Play.Frame(40);
                 Assert.NotEqual(p0, platform.Pos.x);
