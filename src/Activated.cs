@@ -155,7 +155,7 @@ namespace Gateways
 				}
 
 				// At the time found are we still active?
-				if(!IsActive(result))
+				if(!IsActiveInt(result))
 				{
 					return result;
 				}

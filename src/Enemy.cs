@@ -228,7 +228,7 @@ namespace Gateways
                     else
                         Global.soundman.PlaySound("Enemy_Destroyed", Centre, info[main].scale);
 
-            if (enemytype == Enemy.EnemyType.Mouse && Global.gametime % (mouseperiod * 2) == 0)
+            if (enemytype == Enemy.EnemyType.Mouse && (timeoffset + Global.gametime) % (mouseperiod * 2) == 0)
                 Global.soundman.PlaySound("Enemy_Recharge", Centre, info[main].scale);
 
             return update;
@@ -761,7 +761,7 @@ namespace Gateways
                 mouseoffset -= 3 * mouseperiod;
                 // The return of the left leg lands back at startpos.
                 info[main].pos.x -= param1 - GetMouseDist(mouseoffset % mouseperiod);
-                info[0].fliphor = true;
+                info[0].fliphor = false;
             }
         }
         /// <summary>

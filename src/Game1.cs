@@ -43,7 +43,7 @@ namespace Gateways
 		/// Set by the loader thread once loading is done; Update and Draw wait on it before using
 		/// scene.
 		/// </summary>
-		static bool inited = false;
+		static volatile bool inited = false;
 
 		/// <summary>
 		/// Constructor
@@ -404,16 +404,22 @@ namespace Gateways
             Stream file = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
             BinaryReader reader = new BinaryReader(file);
 
-			// read header
-			int version = reader.ReadInt32();
-			// Any version other than MAP_VERSION is refused before the body is parsed.
-			if (version != MAP_VERSION)
-				throw new Exception("Unknown map version");
+			try
+			{
+				// read header
+				int version = reader.ReadInt32();
+				// Any version other than MAP_VERSION is refused before the body is parsed.
+				if (version != MAP_VERSION)
+					throw new Exception("Unknown map version");
 
-			Map m = new Map(reader);
-			reader.Close();
-			file.Close();
-			return m;
+				Map m = new Map(reader);
+				return m;
+			}
+			finally
+			{
+				reader.Close();
+				file.Close();
+			}
         }
 	}
 

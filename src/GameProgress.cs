@@ -696,25 +696,31 @@ namespace Gateways
                 writer.Write(thoughts[i]);
             }
 
-            writer.Write(deleteobjects.Count);
-            for (int i = 0; i < deleteobjects.Count; i++)
+            // Each count is taken once: the game may add ids while this runs on the save thread.
+            int count = deleteobjects.Count;
+            writer.Write(count);
+            for (int i = 0; i < count; i++)
                 writer.Write(deleteobjects[i]);
 
-            writer.Write(onswitches.Count);
-            for (int i = 0; i < onswitches.Count; i++)
+            count = onswitches.Count;
+            writer.Write(count);
+            for (int i = 0; i < count; i++)
                 writer.Write(onswitches[i]);
 
-            writer.Write(activehelppoints.Count);
-            for (int i = 0; i < activehelppoints.Count; i++)
+            count = activehelppoints.Count;
+            writer.Write(count);
+            for (int i = 0; i < count; i++)
                 writer.Write(activehelppoints[i]);
 
 
-            writer.Write(solvedhelppoints.Count);
-            for (int i = 0; i < solvedhelppoints.Count; i++)
+            count = solvedhelppoints.Count;
+            writer.Write(count);
+            for (int i = 0; i < count; i++)
                 writer.Write(solvedhelppoints[i]);
 
-            writer.Write(permagates.Count);
-            for (int i = 0; i < permagates.Count; i++)
+            count = permagates.Count;
+            writer.Write(count);
+            for (int i = 0; i < count; i++)
                 writer.Write(permagates[i]);
 
             // This writes the live window state, not this slot's fields, so every slot gets the

@@ -252,7 +252,7 @@ namespace Gateways
 
         public static int VectorToDist(Vector vector)
         {
-            return (int)Math.Sqrt(vector.x * vector.x + vector.y * vector.y);
+            return (int)Math.Sqrt((long)vector.x * vector.x + (long)vector.y * vector.y);
         }
 
 

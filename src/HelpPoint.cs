@@ -180,6 +180,7 @@ namespace Gateways
 							GameProgress.SaveGame.HelpPointPurchase(id, false);
 							GameProgress.SaveGame.OrbCount -= CAN_SOLVE_COST;
 							Purchased(false);
+							result = Result.Confirm;
 
 							// Only points at normal scale save straight after a purchase.
 							if(Scale == 0x10000) GameProgress.Save(id);
@@ -210,6 +211,7 @@ namespace Gateways
 								GameProgress.SaveGame.HelpPointPurchase(id, true);
 								GameProgress.SaveGame.OrbCount -= SOLUTION_COST;
 								Purchased(true);
+								result = Result.Confirm;
 
 								if(Scale == 0x10000) GameProgress.Save(id);
 							}

@@ -79,14 +79,13 @@ namespace Gateways
         static Input()
         {
             // Any failure reading keymap.txt (missing file, I/O error) is swallowed, leaving the
-            // list empty so every button falls back to its defaults. The reader is never closed
-            // here.
+            // list empty so every button falls back to its defaults.
             List<string> mapping = new List<string>();
             try
             {
-                StreamReader mapreader = new StreamReader("keymap.txt");
-                while (!mapreader.EndOfStream)
-                    mapping.Add(mapreader.ReadLine());
+                using (StreamReader mapreader = new StreamReader("keymap.txt"))
+                    while (!mapreader.EndOfStream)
+                        mapping.Add(mapreader.ReadLine());
             }
             catch (Exception) { }
             // Only the buttons passed to SetMapping get a list; every other entry stays null, and

@@ -61,9 +61,12 @@ namespace Gateways
             if (writer != null)
             {
                 // The last run is only held in memory until now, so it must be flushed here. If
-                // Update was never called, prevpad is null and this throws.
-                WriteState(prevpad.Value);
-                writer.Write(padcount);
+                // Update was never called, there is no run to write.
+                if (prevpad != null)
+                {
+                    WriteState(prevpad.Value);
+                    writer.Write(padcount);
+                }
                 writer.Close();
                 stream.Close();
                 writer = null;

@@ -191,7 +191,7 @@ namespace Gateways {
 		/// Fixed buffers of triangles for one beam path; each segment adds one or two triangles.
 		/// </summary>
 		private class Beams {
-			VertexPositionTexture[] vertices = new VertexPositionTexture[2 * MAX_PRIMS];
+			VertexPositionTexture[] vertices = new VertexPositionTexture[3 * MAX_PRIMS];
 			short[] indices = new short[3 * MAX_PRIMS];
 			int numprims;
 			int numverts;

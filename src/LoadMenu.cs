@@ -388,7 +388,7 @@ namespace Gateways
 			if (heading != null)
 			{
 				this.heading = TextMan.GetText(heading);
-				Vector2 size = SCALE * Global.chalkfont.MeasureString(heading);
+				Vector2 size = SCALE * Global.chalkfont.MeasureString(this.heading);
 				if (size.X > width)
 					width = size.X;
 			}
@@ -396,7 +396,7 @@ namespace Gateways
 			if (subheading != null)
 			{
 				this.subheading = TextMan.GetText(subheading);
-				Vector2 size = SUBHEADING_SCALE * Global.chalkfont.MeasureString(subheading);
+				Vector2 size = SUBHEADING_SCALE * Global.chalkfont.MeasureString(this.subheading);
 				if (size.X > width)
 					width = size.X;
 			}

@@ -34,9 +34,10 @@ namespace Gateways
 				{
 					for (int j = -1; j <= 1; j++)
 					{
-						// Sets the cell holding the tile and its eight neighbours; a tile in an
-						// edge cell indexes outside the array.
-						fog[x / FOG_AREA + j, y / FOG_AREA + i] = value;
+						// Sets the cell holding the tile and its eight neighbours that lie on the
+						// grid.
+						if (OnGrid(x / FOG_AREA + j, y / FOG_AREA + i))
+							fog[x / FOG_AREA + j, y / FOG_AREA + i] = value;
 					}
 				}
 			}
@@ -51,8 +52,8 @@ namespace Gateways
 			{
 				for (int x = tl.MainX / FOG_AREA; x <= br.MainX / FOG_AREA; x++)
 				{
-					// Cells on the grid edge are still drawn, and TileId reads their neighbours,
-					// so the map edge needs care.
+					// Cells on the grid edge are still drawn; TileId counts their neighbours
+					// beyond the edge as unexplored.
 					if (x >= 0 && x < fog.GetLength(0) && y >= 0 && y < fog.GetLength(1))
 					{
 						RenderTile(mapping, x, y, Corner.TopLeft);
@@ -101,6 +102,19 @@ namespace Gateways
 		}
 
 
+		bool OnGrid(int x, int y)
+		{
+			return x >= 0 && x < fog.GetLength(0) && y >= 0 && y < fog.GetLength(1);
+		}
+
+		/// <summary>
+		/// A neighbour beyond the grid counts as unexplored.
+		/// </summary>
+		bool Fog(int x, int y)
+		{
+			return OnGrid(x, y) && fog[x, y];
+		}
+
 		int TileId(int x, int y, Corner corner)
 		{
 			int value = 0;
@@ -115,57 +129,57 @@ namespace Gateways
 			switch (corner)
 			{
 				case Corner.TopLeft:
-					if (!fog[x, y - 1])
+					if (!Fog(x, y - 1))
 					{
 						value |= value_side1;
 					}
-					if (!fog[x - 1, y - 1])
+					if (!Fog(x - 1, y - 1))
 					{
 						value |= value_diagonal;
 					}
-					if (!fog[x - 1, y])
+					if (!Fog(x - 1, y))
 					{
 						value |= value_side2;
 					}
 					break;
 				case Corner.TopRight:
-					if (!fog[x, y - 1])
+					if (!Fog(x, y - 1))
 					{
 						value |= value_side1;
 					}
-					if (!fog[x + 1, y - 1])
+					if (!Fog(x + 1, y - 1))
 					{
 						value |= value_diagonal;
 					}
-					if (!fog[x + 1, y])
+					if (!Fog(x + 1, y))
 					{
 						value |= value_side2;
 					}
 					break;
 				case Corner.BottomLeft:
-					if (!fog[x, y + 1])
+					if (!Fog(x, y + 1))
 					{
 						value |= value_side1;
 					}
-					if (!fog[x - 1, y + 1])
+					if (!Fog(x - 1, y + 1))
 					{
 						value |= value_diagonal;
 					}
-					if (!fog[x - 1, y])
+					if (!Fog(x - 1, y))
 					{
 						value |= value_side2;
 					}
 					break;
 				case Corner.BottomRight:
-					if (!fog[x, y + 1])
+					if (!Fog(x, y + 1))
 					{
 						value |= value_side1;
 					}
-					if (!fog[x + 1, y + 1])
+					if (!Fog(x + 1, y + 1))
 					{
 						value |= value_diagonal;
 					}
-					if (!fog[x + 1, y])
+					if (!Fog(x + 1, y))
 					{
 						value |= value_side2;
 					}

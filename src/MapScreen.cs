@@ -98,7 +98,11 @@ namespace Gateways {
 					break;
 				}
 			}
-			// The target is the objective after the last finished one.
+			// The target is the objective after the last finished one; after the final one there is
+			// none.
+			if (i + 1 == objectiveids.Length) {
+				return;
+			}
 			GameObject item = Objects.GetId(objectiveids[i + 1]);
 
 			// If getting a powerup, look for the ones we have not got
@@ -169,7 +173,7 @@ namespace Gateways {
 					// Otherwise if blocking, block
 					mousejunk = Vector2.Zero;
 				}
-				scrollbuttons = mousejunk;
+				scrollbuttons += mousejunk;
 				if (Input.ButtonHit(Input.Button.MapLeft, true, false)) {
 					scrollbuttons.X = -1;
 				}

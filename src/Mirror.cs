@@ -114,7 +114,7 @@ namespace Gateways
         bool Intersect(ref ObjectInfo info, Vector p0, ref Vector p1, float angle, ref float hitangle, ref float newangle)
         {
             // Half-length of the mirror segment, scaled by the mirror's scale.
-            int size = Global.LongMultiply(24576, Scale);
+            int size = Global.LongMultiply(24576, info.scale);
             Vector offset = Global.AngleDistToVector(info.angle, size);
             Vector seg0 = info.Centre() + offset;
             Vector seg1 = info.Centre() - offset;

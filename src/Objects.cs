@@ -73,17 +73,21 @@ namespace Gateways
                 System.IO.FileAccess.Read, System.IO.FileShare.Read);
 
             System.IO.BinaryReader reader = new System.IO.BinaryReader(filestream);
-
-            int version = reader.ReadInt32();
-            if (version != OBJECTS_VERSION)
+            try
             {
-                throw new Exception("Unknown file version");
+                int version = reader.ReadInt32();
+                if (version != OBJECTS_VERSION)
+                {
+                    throw new Exception("Unknown file version");
+                }
+
+                Load(reader);
             }
-
-            Load(reader);
-
-            reader.Close();
-            filestream.Close();
+            finally
+            {
+                reader.Close();
+                filestream.Close();
+            }
         }
 
         /// <summary>
@@ -1007,6 +1011,10 @@ namespace Gateways
                 interactables.Remove(obj as Interactable);
             if (obj.Type ==  ObjectType.PowerUp)
                 powerups.Remove(obj as PowerUp);
+            if (obj.Type == ObjectType.Barrier)
+                barriers.Remove(obj);
+            if (obj is Collectable)
+                collectables.Remove(obj as Collectable);
 
             solid.Remove(obj);
             inactive.Remove(obj);

@@ -116,7 +116,8 @@ namespace Gateways
 				}
 				else
 				{
-					return 0;
+					// Active all along: moving since basetime.
+					return (int)(time - basetime);
 				}
 			}
 			else

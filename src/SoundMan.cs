@@ -62,6 +62,8 @@ namespace Gateways
                 // Looping sounds start at once at maximum distance; later requests only update
                 // their distance.
                 s.cue = PlaySound(soundlist[i], float.MaxValue);
+                // The loop keeps no slot of the ring, so KillSounds and the ring leave it be.
+                cuelist[curcue] = null;
                 persistentsounds.Add(soundlist[i], s);
             }
         }
@@ -188,13 +190,15 @@ namespace Gateways
 
         void GetNextCue()
         {
+            int tries = 0;
             do
             {
-                // Loops forever if all 64 cues are playing at the same time.
+                // If all 64 cues are playing at the same time, the slot after a full round is
+                // reused.
                 if (++curcue == MAX_SOUNDS)
                     curcue = 0;
             }
-            while (cuelist[curcue] != null && cuelist[curcue].IsPlaying);
+            while (cuelist[curcue] != null && cuelist[curcue].IsPlaying && ++tries < MAX_SOUNDS);
         }
 
         public void KillSounds()

@@ -5,8 +5,8 @@ using System.Linq;
 namespace Gateways
 {
     /// <summary>
-    /// Holds disjoint half-open ranges [min, max) in ascending order; adjacent ranges are joined by
-    /// MergeJoined after each add.
+    /// Holds disjoint half-open ranges [min, max) in ascending order; adjacent or overlapping ranges
+    /// are joined by MergeJoined after each add.
     /// </summary>
     class TimeSet
     {
@@ -73,9 +73,9 @@ namespace Gateways
             }
             else
             {
-                // Only that single range is widened, and ranges now overlapped beyond it are left
-                // as they are. MergeJoined only joins ranges whose edges exactly meet.
-                if (node.Value.Contains(time0) || node.Value.Contains(time1))
+                // A range that reaches this one widens it; MergeJoined then takes in the ranges
+                // it now overlaps or meets.
+                if (time1 >= node.Value.min)
                 {
                     node.Value.min = Math.Min(node.Value.min, time0);
                     node.Value.max = Math.Max(node.Value.max, time1);
@@ -148,14 +148,14 @@ namespace Gateways
             LinkedListNode<TimeRange> node = times.First;
             while (node != null)
             {
-                if (node.Next != null && node.Value.max == node.Next.Value.min)
+                if (node.Next != null && node.Value.max >= node.Next.Value.min)
                 {
-                    node.Value.max = node.Next.Value.max;
+                    node.Value.max = Math.Max(node.Value.max, node.Next.Value.max);
                     times.Remove(node.Next);
                 }
-                // After a merge this moves to the node that followed the removed one, so a third
-                // range touching the merged one is not checked against it.
-                node = node.Next;
+                // After a merge the same node is checked against the range that now follows it.
+                else
+                    node = node.Next;
             }
         }
     }

@@ -73,7 +73,7 @@ namespace Gateways {
 			Vector perp2 = torchpos
 				+ Global.AngleDistToVector(angle - (float)(Math.PI / 2), Global.GRIDSIZE / 8);
 			// Short strip across the flame, a quarter grid wide, aimed along the torch.
-			Effect_Lighting.AddStripLight(mapping, perp, perp2, angle, 0.5f, 0.5f, (float)Strength / (float)(Global.GRIDSIZE), new Color(1, 1, 0.5F));
+			Effect_Lighting.AddStripLight(mapping, perp, perp2, angle, 0.5f, 0.5f, (float)(STRENGTH * scale) / (float)(Global.GRIDSIZE), new Color(1, 1, 0.5F));
 		}
 	}
 }

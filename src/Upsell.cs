@@ -61,8 +61,10 @@ namespace Gateways
 					Guide.ShowMarketplace(Input.player.Value);
 				else if (selected == 1)
 				{
-					// The video player is disposed on each exit path before the scene changes.
+					// The video player and the batch are disposed on each exit path before the
+					// scene changes.
 					player.Dispose();
+					batch.Dispose();
 					return SceneChange.Quit;
 				}
 			}
@@ -70,6 +72,7 @@ namespace Gateways
 			if (Input.ButtonHit(Input.Button.MenuBack, true, true) || !Global.IsTrialMode)
 			{
 				player.Dispose();
+				batch.Dispose();
 				return SceneChange.Title;
 			}
 

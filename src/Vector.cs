@@ -177,7 +177,7 @@ namespace Gateways
         {
             get
             {
-                return new Vector3((float)(x / (1 << 11)), (float)(y / (1 << 11)), 0.0f);
+                return new Vector3(x / (float)(1 << 11), y / (float)(1 << 11), 0.0f);
             }
         }
 

@@ -75,9 +75,8 @@ namespace Gateways
 			{
 			    float speed = 100 + 50 * Global.RndFloat();
 				steam[i] = new SteamPart(ContentStore.Objects.steam, 3, 2);
-				// mindist (1.5 × speed) is larger than maxdist (speed), so distances fall between
-				// speed and 1.5 × speed.
-				steam[i].Create(300, speed * 1.50f, speed, 0.4f, 0.8f);
+				// Distances fall between speed and 1.5 × speed.
+				steam[i].Create(300, speed, speed * 1.50f, 0.4f, 0.8f);
 			}
 		}
 

@@ -152,8 +152,10 @@ namespace Gateways.Tests
                 GameProgress.SaveGame.OrbCount = 45;
                 Play.Put(759, 533);
                 Play.Press(Keys.S);
+                Microsoft.Xna.Framework.Audio.Cue[] before = SoundTests.Cues;
                 Play.Press(Keys.S);
                 Assert.Equal(40, GameProgress.SaveGame.OrbCount);
+                Assert.True(SoundTests.Started(before, "Help_Point_Confirm"));
                 Assert.Equal("CantComplete", Play.Field(point, "state").ToString());
                 GameProgress.SaveGame.CollectedPowerUp(PowerUp.PowerUpType.TimeGateway);
                 Play.Frame();
@@ -165,8 +167,10 @@ namespace Gateways.Tests
                 for (int i = 0; i < 3; i++) { brain.LoseLife(); Global.gametime += 20; }
                 Global.gametime += 60;
                 Play.Press(Keys.S);
+                before = SoundTests.Cues;
                 Play.Press(Keys.S);
                 Assert.Equal(0, GameProgress.SaveGame.OrbCount);
+                Assert.True(SoundTests.Started(before, "Help_Point_Confirm"));
                 Assert.Equal("BoughtSolution", Play.Field(point, "state").ToString());
                 Play.Press(Keys.S);
                 Assert.True(InputRecord.Playback);

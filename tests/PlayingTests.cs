@@ -202,10 +202,18 @@ namespace Gateways.Tests
                 Play.Wheel(-1);
                 Play.Frame();
                 Assert.True((int)Static(typeof(MapScreen), "mapscale") < scale);
+                // Fog in the grid's first cells, drawn with neighbours beyond its edge.
+                GameProgress.SaveGame.fog[MapFog.FOG_AREA, MapFog.FOG_AREA] = true;
+                GameProgress.SaveGame.fog.Render(map, new Vector(0, 0), new Vector(MapFog.FOG_AREA << 16, MapFog.FOG_AREA << 16));
+                GameProgress.SaveGame.fog[0, 0] = true;
                 Play.Press(Keys.M);
                 for (int i = 0; i < 300 && (bool)Play.Field(scene, "mapscreen"); i++)
                     Play.Frame();
                 Assert.False((bool)Play.Field(scene, "mapscreen"));
+                // With the final objective gone, the map opens with no objective arrow.
+                Objects.RemoveItem(Objects.GetId(1364));
+                Play.Press(Keys.M);
+                Assert.True((bool)Play.Field(scene, "mapscreen"));
                 Finish();
             });
         }
@@ -289,6 +297,7 @@ namespace Gateways.Tests
                 Play.Hold(Keys.D, () => GameProgress.SaveGame.OrbCount > 0);
                 Assert.Equal(1, GameProgress.SaveGame.OrbCount);
                 Play.Frame(2);
+                Assert.DoesNotContain(Objects.collectables, c => c.CollectTime != null);
                 Assert.Equal(1, (int)Play.Field(Play.Field(scene, "renderer"), "orbdisplay"));
                 Assert.Contains((OrbSwoosh[])Static(typeof(OrbSwoosh), "swooshes"), s => (Convert.ToInt32(Play.Field(s, "flags")) & 4) != 0);   // Active
                 WalkFrom(693, () => GameProgress.SaveGame.SavePointId != 344);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -91,6 +92,14 @@ namespace Gateways.Tests
                 Assert.False(door.IsActive(t + 5));
                 ((Activator)Objects.GetId(267)).ActivateAt(t + 5);
                 Assert.True(door.IsActive(t + 5) && !door.IsActive(t + 6));
+                // A platform on the inverse of a switch moves while the switch is off and stops
+                // while it is on.
+                BlockSwitch input = Switch(0, 0);
+                Platform platform = InvertedPlatform(input);
+                Platform.ResetPlatforms();
+                Assert.NotEqual(platform.PosAtTime(t), platform.PosAtTime(t + 40));
+                input.ActivateAt(t + 20);
+                Assert.Equal(platform.PosAtTime(t + 19), platform.PosAtTime(t + 20));
                 // The one-way door 1611 stops aim from its left but its blue side lets it through.
                 Put(742, 533);
                 Vector hit; Direction side;
@@ -111,6 +120,21 @@ namespace Gateways.Tests
             return new BlockSwitch(new BinaryReader(data));
         }
 
+        static Platform InvertedPlatform(Activator input)
+        {
+            MemoryStream data = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(data);
+            foreach (int v in new[] { 1998, 450 * 65536, 520 * 65536, 1, 65536, 0 })
+                w.Write(v);
+            w.Write(true);
+            foreach (int v in new[] { 2, 0x80000, 0x20000, 0x1000, 0 })
+                w.Write(v);
+            data.Position = 0;
+            Platform platform = new Platform(new BinaryReader(data));
+            platform.Activator = input;
+            return platform;
+        }
+
         [Fact]
         public void TorchAimedWithTheMouseLightsTheDarkAndItsSwitch()
         {
@@ -128,6 +152,9 @@ namespace Gateways.Tests
                 Vector4[] strips = (Vector4[])typeof(Effect_Lighting).GetField("stripsinfo", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 Assert.Contains(strips, s => s.X == torch.Angle.Value);
                 Assert.True(On(268));
+                // An echo lights as far as the scale it was recorded at.
+                typeof(Torch).GetMethod("SetLight", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(torch, new object[] { Objects.player.Mapping, torch.Centre, 0f, 2 * Vector.One });
+                Assert.Equal(60f, strips[(int)typeof(Effect_Lighting).GetField("stripnext", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) - 1].W);
                 Play.Frame(60);
                 Assert.True(Open(1602));
                 Mouse.SetPosition(640, 360);
@@ -162,6 +189,19 @@ namespace Gateways.Tests
                 Assert.True(On(1610));
                 Play.Frame(60);
                 Assert.True(Open(1611));
+                // An echo recorded at twice the scale is hit past the live mirror's half-length.
+                object echo = ((Array)typeof(GameObject).GetField("info", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mirror)).GetValue(0);
+                echo.GetType().GetField("scale").SetValue(echo, 2 * Vector.One);
+                float along = (float)echo.GetType().GetField("angle").GetValue(echo), across = along + MathHelper.PiOver2;
+                Vector p0 = (Vector)echo.GetType().GetMethod("Centre").Invoke(echo, null) + Global.AngleDistToVector(along, 36864) - Global.AngleDistToVector(across, 65536);
+                object[] ray = { echo, p0, p0 + Global.AngleDistToVector(across, 131072), across, 0f, 0f };
+                Assert.True((bool)typeof(Mirror).GetMethod("Intersect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mirror, ray));
+                // A beam of bow ties, short segments whose end caps cross, fills its buffers.
+                Type beams = typeof(Laser).GetNestedType("Beams", BindingFlags.NonPublic);
+                object beam = System.Activator.CreateInstance(beams, true);
+                Vector a = new Vector(725 * 65536, 520 * 65536);
+                for (int i = 0; i < 70 && (bool)beams.GetMethod("CreateVertices").Invoke(beam, new object[] { a, a + new Vector(0, -4096), Vector.One, 0f, 0.8f, -0.8f }); i++) ;
+                Assert.Equal(63, (int)Play.Field(beam, "numprims"));
                 Mouse.SetPosition(640, 360);
                 End();
             });
@@ -227,6 +267,10 @@ namespace Gateways.Tests
                     lit |= frame == 1; dark |= frame == 0;
                 }
                 Assert.True(lit && dark);
+                // The slowest puff over the longest distance, 1.5 times a set's speed of at least
+                // 100, lasts 500 ticks, within its set's cycle.
+                foreach (Particles steam in (Array)typeof(Vent).GetField("steam", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+                    Assert.True(steam.MaxTime >= 499);
                 foreach (float x in new[] { 580f, 640f, 672f, 1060f })
                 {
                     Put(x, x > 1000 ? 319 : 533);

@@ -18,6 +18,7 @@ namespace Gateways.Tests
             Vector turned = new Vector(Vector.One, 0);
             turned.Rotate(1);
             Assert.Equal(new Vector(0, Vector.One), turned);
+            Assert.Equal(2 * Vector.One, Global.VectorToDist(new Vector(2 * Vector.One, 0)));
         }
 
         [Fact]
@@ -46,6 +47,13 @@ namespace Gateways.Tests
             Assert.Null(set.LastActive(4));
             set.ClearBefore(11);
             Assert.False(set.IsSet(8));
+            // A range that starts before others and reaches over them takes them in.
+            set.AddRange(20, 22);
+            set.AddRange(24, 26);
+            set.AddRange(18, 25);
+            Assert.Equal(17, set.LastInactive(25));
+            set.AddRange(16, 30);
+            Assert.Equal(29, set.LastActive(40));
         }
     }
 }

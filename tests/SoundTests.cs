@@ -10,7 +10,7 @@ namespace Gateways.Tests
     /// <summary>Sound effects through the real XACT banks, and the music choice.</summary>
     public class SoundTests
     {
-        static Cue[] Cues
+        internal static Cue[] Cues
         {
             get { return ((Cue[])Play.Field(Global.soundman, "cuelist")).ToArray(); }
         }
@@ -18,7 +18,7 @@ namespace Gateways.Tests
         /// <summary>Whether the sound manager has started a new cue of this name since the
         /// snapshot (a new slot of its ring of cues; the ring reuses slots, so counting names by
         /// slot can miss a new cue that took the slot of an old one of the same name).</summary>
-        static bool Started(Cue[] before, string name)
+        internal static bool Started(Cue[] before, string name)
         {
             return Cues.Any(c => c != null && c.Name == name && !before.Contains(c));
         }
@@ -39,6 +39,9 @@ namespace Gateways.Tests
                     Cue[] before = Cues;
                     Play.Press(Keys.Down);
                     Assert.True(Started(before, "Menu_Change"));
+                    // With every slot of the ring playing, a new cue still starts.
+                    for (int i = 0; i < 70; i++)
+                        Global.soundman.PlaySound("Menu_Change");
                     Play.NewGame();
                     Play.Frame(30);
                     before = Cues;
@@ -75,6 +78,8 @@ namespace Gateways.Tests
                     Play.Frame(1);
                     Assert.True(loop.IsPlaying);
                     Assert.Equal(through, loop.GetVariable("Distance"));
+                    Global.soundman.KillSounds();
+                    Assert.True(loop.IsPlaying);
                 }
                 finally
                 {
