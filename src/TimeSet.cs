@@ -73,9 +73,9 @@ namespace Gateways
             }
             else
             {
-                // A range that reaches this one widens it; MergeJoined then takes in the ranges
-                // it now overlaps or meets.
-                if (time1 >= node.Value.min)
+                // Only that single range is widened; MergeJoined then joins the ranges it now
+                // overlaps or meets.
+                if (node.Value.Contains(time0) || node.Value.Contains(time1))
                 {
                     node.Value.min = Math.Min(node.Value.min, time0);
                     node.Value.max = Math.Max(node.Value.max, time1);

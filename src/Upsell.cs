@@ -61,10 +61,9 @@ namespace Gateways
 					Guide.ShowMarketplace(Input.player.Value);
 				else if (selected == 1)
 				{
-					// The video player and the batch are disposed on each exit path before the
-					// scene changes.
+					// The video player is disposed on each exit path before the scene changes; the
+					// batch when the scene is left for the title.
 					player.Dispose();
-					batch.Dispose();
 					return SceneChange.Quit;
 				}
 			}

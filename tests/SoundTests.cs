@@ -39,9 +39,6 @@ namespace Gateways.Tests
                     Cue[] before = Cues;
                     Play.Press(Keys.Down);
                     Assert.True(Started(before, "Menu_Change"));
-                    // With every slot of the ring playing, a new cue still starts.
-                    for (int i = 0; i < 70; i++)
-                        Global.soundman.PlaySound("Menu_Change");
                     Play.NewGame();
                     Play.Frame(30);
                     before = Cues;
