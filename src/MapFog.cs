@@ -54,7 +54,7 @@ namespace Gateways
 				{
 					// Cells on the grid edge are still drawn; TileId counts their neighbours
 					// beyond the edge as unexplored.
-					if (x >= 0 && x < fog.GetLength(0) && y >= 0 && y < fog.GetLength(1))
+					if (OnGrid(x, y))
 					{
 						RenderTile(mapping, x, y, Corner.TopLeft);
 						RenderTile(mapping, x, y, Corner.TopRight);

@@ -190,7 +190,7 @@ namespace Gateways.Tests
                 Play.Frame(60);
                 Assert.True(Open(1611));
                 // An echo recorded at twice the scale is hit past the live mirror's half-length.
-                object echo = ((Array)typeof(GameObject).GetField("info", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mirror)).GetValue(0);
+                object echo = ((Array)Play.Field(mirror, "info")).GetValue(0);
                 echo.GetType().GetField("scale").SetValue(echo, 2 * Vector.One);
                 float along = (float)echo.GetType().GetField("angle").GetValue(echo), across = along + MathHelper.PiOver2;
                 Vector p0 = (Vector)echo.GetType().GetMethod("Centre").Invoke(echo, null) + Global.AngleDistToVector(along, 36864) - Global.AngleDistToVector(across, 65536);
