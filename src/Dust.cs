@@ -70,14 +70,14 @@ namespace Gateways {
 				float angle = Global.AngleFromDirn(up);
 				pos += Global.AngleDistToVector(angle + MathHelper.PiOver2, (int)(65536 * rnd));
 
-				float anglediff = rnd * 2.0f;
+				float launchangle = rnd * 2.0f;
 				this.anglediff = -0.3f * rnd;
 
 				info[main].pos = pos - Size / 2;
 				info[main].scale = scale;
 				info[main].angle = Global.RndFloat() * MathHelper.TwoPi;
 				info[main].up = up;
-				vector = Global.AngleDistToVector(anglediff, 3584 + Global.rnd.Next(1024));
+				vector = Global.AngleDistToVector(launchangle, 3584 + Global.rnd.Next(1024));
 
 				flags |= Flags.Active;
 				// Lives 10 to 19 updates.

@@ -133,13 +133,13 @@ namespace Gateways
 
         static void DrawScanLines(Map.Mapping mapping)
         {
-            float scalemod = (float)mapping.Angle / (MathHelper.Pi / 2);
+            float quarterturns = mapping.Angle / (MathHelper.Pi / 2);
 
             // The scroll offset is recomputed only at these three scales and when the angle is a
             // whole multiple of a quarter turn; otherwise the last offset is kept.
             if (mapping.Scale == 1 << 15 || mapping.Scale == 1 << 16 || mapping.Scale == 1 << 17)
             {
-                if ((int)scalemod == scalemod)
+                if ((int)quarterturns == quarterturns)
                 {
                     int ycomp = (int)(Math.Cos(mapping.Angle) * (mapping.centre.y / 2048));
                     int xcomp = (int)(Math.Sin(mapping.Angle) * (mapping.centre.x / 2048));

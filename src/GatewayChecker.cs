@@ -25,32 +25,32 @@ namespace Gateways
 			if (Global.timetravel)
 			{
 				// Index 2 is the time-travel gateway pair.
-				Gateway gate3 = Gateway.list[2];
+				Gateway timegateway = Gateway.list[2];
 
 				//Full
-				if (gate3.gates[0] != null && gate3.gates[1] != null)
+				if (timegateway.gates[0] != null && timegateway.gates[1] != null)
 				{
 					// Expires once as long again has passed after the second gate as passed
 					// between the two placements. Placed at 100 and 150, it closes at 200.
-					if (Global.gametime >= 2 * gate3.gates[1].Time.Value - gate3.gates[0].Time.Value)
+					if (Global.gametime >= 2 * timegateway.gates[1].Time.Value - timegateway.gates[0].Time.Value)
 					{
-						gate3.gates[0] = null;
-						gate3.gates[1] = null;
+						timegateway.gates[0] = null;
+						timegateway.gates[1] = null;
 					}
 				}
 
 				//Only one gateway
-				if (gate3.gates[0] != null && gate3.gates[1] == null)
+				if (timegateway.gates[0] != null && timegateway.gates[1] == null)
 				{
 					// A lone first gate expires after the saved slip length.
-					if (Global.gametime >= gate3.gates[0].Time.Value + GameProgress.SaveGame.TimeSlipLength)
+					if (Global.gametime >= timegateway.gates[0].Time.Value + GameProgress.SaveGame.TimeSlipLength)
 					{
-						gate3.gates[0] = null;
+						timegateway.gates[0] = null;
 					}
 				}
 
 				//None
-				if (gate3.gates[0] == null && gate3.gates[1] == null)
+				if (timegateway.gates[0] == null && timegateway.gates[1] == null)
 				{
 					Global.timetravel = false;
 					TimeBar.Active = false;
@@ -63,7 +63,7 @@ namespace Gateways
 			// Moves the aim back half the gate length (16.16 fixed point) so the gate is centred
 			// on the cursor.
 			Global.MoveInDirn(gatedirn, ref newaimpos.x, ref newaimpos.y, -(length-1 << 16) / 2);
-			Gate pos = null;
+			Gate found = null;
 			Map.ValidGatePosFlags ret = Map.ValidGatePosFlags.None;
 
 			// Tries length*2-3 offsets, and checkdiff allows at most 9, so length must be 6 or
@@ -81,17 +81,17 @@ namespace Gateways
 
 					if (result == Map.ValidGatePosFlags.Valid && !GateBlocked(testgate) && !GateClashes(testgate, gateid))
 					{
-						pos = testgate;
+						found = testgate;
 						ret = result;
 					}
 				}
 			}
 
 			// Time-travel gates record the time they were placed, which Update uses for expiry.
-			if (GateSelector.Selected == 2 && pos != null)
-				pos.Time = Global.gametime;
+			if (GateSelector.Selected == 2 && found != null)
+				found.Time = Global.gametime;
 
-			return pos;
+			return found;
 		}
 
 		static bool GateBlocked(Gate testgate)
@@ -108,9 +108,8 @@ namespace Gateways
 		//Makes sure gates don't overlap
 		static bool GateClashes(Gate testgate, int testgateid)
 		{
-			// Returns true when the gate clashes with a gateway. The local flag is inverted: false
-			// means a clash was found.
-			bool ret = true;
+			// Returns true when the gate clashes with a gateway.
+			bool noclash = true;
 
 			//Gate 3
 			if (GateSelector.Selected == 2) //Gate 3
@@ -138,13 +137,13 @@ namespace Gateways
 						if (gate.gates[k] != null)
 						{
 							if (gate.gates[k].CheckGateClash(testgate))
-								ret = false;
+								noclash = false;
 						}
 					}
 				}
 			}
 
-			return !ret;
+			return !noclash;
 		}
 	}
 }

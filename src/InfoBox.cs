@@ -105,11 +105,11 @@ namespace Gateways
 
 		protected void RenderText(SpriteBatch batch, Map.Mapping mapping, string str, Vector pos, float scale)
 		{
-			string[] str2 = str.Split('\n');
+			string[] lines = str.Split('\n');
 
-			for (int i = 0; i < str2.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				mapping.DrawText(Global.gamefont, batch, str2[i], pos, Color, scale);
+				mapping.DrawText(Global.gamefont, batch, lines[i], pos, Color, scale);
 				pos.y += (int)(LINE_SPACING * scale);
 			}
 		}

@@ -13,7 +13,7 @@ namespace Gateways {
 		public enum ActiveType  {On, Off, FlickerMostlyOn, FlickerMostlyOff};
 		protected float strength;
 		protected ActiveType activetype;
-		protected Color m;
+		protected Color lightcolor;
 		protected int flickerdelay;
 		
 		public ActiveType LightActive {
@@ -28,10 +28,10 @@ namespace Gateways {
 		public Light(System.IO.BinaryReader reader) : base(reader) {
 			strength = reader.ReadSingle();
 			activetype = (ActiveType) reader.ReadInt32();
-			byte mr = reader.ReadByte();
-			byte mg = reader.ReadByte();
-			byte mb = reader.ReadByte();
-			m = new Color(mr, mg, mb);
+			byte r = reader.ReadByte();
+			byte g = reader.ReadByte();
+			byte b = reader.ReadByte();
+			lightcolor = new Color(r, g, b);
 
 			if (activetype == ActiveType.FlickerMostlyOn ||
 				activetype == ActiveType.FlickerMostlyOff)

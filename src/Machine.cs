@@ -8,7 +8,7 @@ namespace Gateways
 		public Machine(BinaryReader reader)
 			: base(reader)
 		{
-			info[0].size = new Vector(65536, 65536);
+			info[0].size = new Vector(Global.GRIDSIZE, Global.GRIDSIZE);
 			Init();
 		}
 

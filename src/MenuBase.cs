@@ -56,11 +56,11 @@ namespace Gateways
 		/// </summary>
 		protected bool MouseOver(Vector2 tl, Vector2 br)
 		{
-			Vector2 apply1, apply2;
-			apply1 = backing.Centre + tl * Global.ScreenScaleF;
-			apply2 = backing.Centre + br * Global.ScreenScaleF;
-			return Input.MousePos.X > apply1.X && Input.MousePos.Y > apply1.Y &&
-				Input.MousePos.X < apply2.X && Input.MousePos.Y < apply2.Y;
+			Vector2 screentl, screenbr;
+			screentl = backing.Centre + tl * Global.ScreenScaleF;
+			screenbr = backing.Centre + br * Global.ScreenScaleF;
+			return Input.MousePos.X > screentl.X && Input.MousePos.Y > screentl.Y &&
+				Input.MousePos.X < screenbr.X && Input.MousePos.Y < screenbr.Y;
 		}
 
 		public struct Action

@@ -68,8 +68,8 @@ namespace Gateways
                 //Check past echoes
                 for (int i = 0; i < pastechoes[0].Count; i++)
                 {
-                    bool lastframe = pastechoes[0][i].GetAtTime(time, ref echo, i == pastechoes[0].Count - 1);
-                    if (lastframe && Intersect(ref echo, p0, ref p1, angle, ref hitangle, ref newangle))
+                    bool gotecho = pastechoes[0][i].GetAtTime(time, ref echo, i == pastechoes[0].Count - 1);
+                    if (gotecho && Intersect(ref echo, p0, ref p1, angle, ref hitangle, ref newangle))
                         result = HitType.Echo;
                 }
             }

@@ -29,7 +29,7 @@ namespace Gateways {
 			pos1.y += Global.LongMultiply(Global.GRIDSIZE * 2, Scale);
 			pos2.y += Global.LongMultiply(Global.GRIDSIZE * 2, Scale);
 			pos2 += Global.AngleDistToVector(lightangle - (float)Math.PI / 2, Size.x);
-			Effect_Lighting.AddStripLight(mapping, pos1, pos2, lightangle, 0.50f, 0.80f, Strength, m);
+			Effect_Lighting.AddStripLight(mapping, pos1, pos2, lightangle, 0.50f, 0.80f, Strength, lightcolor);
 		}
 	}
 }

@@ -81,7 +81,7 @@ namespace Gateways {
 			}
 			offset0 = offset0.Rotate(angle);
 			offset1 = offset1.Rotate(angle);
-			Effect_Lighting.AddStripLight(mapping, Pos + offset0, Pos + offset1, lightangle, 0.50f, 0.8f, Strength, m);
+			Effect_Lighting.AddStripLight(mapping, Pos + offset0, Pos + offset1, lightangle, 0.50f, 0.8f, Strength, lightcolor);
 		}
 
 		public override void Render(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Map.Mapping mapping, int time) {

@@ -54,8 +54,8 @@ namespace Gateways
 
 				// maxtime is taken from the slowest start speed and slowest end over the longest
 				// distance, which gives the longest lifetime a particle can have.
-				float accel2 = Global.CalcAccel(minspeed, minendspeed, maxdist);
-				maxtime = (int)Global.CalcTime(minspeed, minendspeed, accel2);
+				float slowaccel = Global.CalcAccel(minspeed, minendspeed, maxdist);
+				maxtime = (int)Global.CalcTime(minspeed, minendspeed, slowaccel);
 
 				partcount = count;
 				alpha = 0.1f;
@@ -82,7 +82,7 @@ namespace Gateways
 
 		public Vent(System.IO.BinaryReader reader) : base(reader) 
 		{
-			info[0].size = new Vector(65536, 65536);
+			info[0].size = new Vector(Global.GRIDSIZE, Global.GRIDSIZE);
 			flags |= Flags.NoUpdate;
 			steamid = Global.rnd.Next(steam.Length);
 			// The offset is drawn from the chosen set's full cycle, so vents sharing a set still

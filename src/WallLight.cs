@@ -21,7 +21,7 @@ namespace Gateways {
 
 		public override void SetLight(Map.Mapping mapping, int time) {
 			if (activetype != ActiveType.Off) {
-				Effect_Lighting.AddCircleLight(mapping, Centre, Strength, m);
+				Effect_Lighting.AddCircleLight(mapping, Centre, Strength, lightcolor);
 			}
 		}
 	}
