@@ -144,7 +144,7 @@ namespace Gateways
 
 				// 65536 is a scale of 1.0 in 16.16 fixed point; multiplying is skipped only when
 				// it would change nothing.
-				if (scale != 65536)
+				if (scale != Vector.One)
 					ret = ret.LongMultiply(scale);
 
 				return ret;
@@ -485,7 +485,7 @@ namespace Gateways
 			info = new ObjectInfo[1];
 
 			info[main].Init();
-			info[main].size = new Vector(65536, 65536);
+			info[main].size = new Vector(BIG_SCALE, BIG_SCALE);
 			info[main].pos.Load(reader);
 			info[main].up = (Direction)reader.ReadInt32();
 			info[main].scale = reader.ReadInt32();
@@ -495,9 +495,9 @@ namespace Gateways
 		{
 			info = new ObjectInfo[1];
 			info[main].Init();
-			info[main].size = new Vector(65536, 65536);
+			info[main].size = new Vector(BIG_SCALE, BIG_SCALE);
 			info[main].up = Direction.Up;
-			info[main].scale = 65536;
+			info[main].scale = Vector.One;
 		}
 
 		/// <summary>
@@ -636,14 +636,14 @@ namespace Gateways
 		protected virtual Map.CollideType Move(Map map, out Direction hitdirn)
 		{
 			Vector oldpos = info[main].pos;
-			Map.CollideType down = Map.CollideType.None;
+			Map.CollideType hittype = Map.CollideType.None;
 
 			hitdirn = Direction.None;
 
 			// A zero vector skips the map check, but solid objects still push others below, which
 			// is how a still platform stays in contact.
 			if (vector.x != 0 || vector.y != 0)
-				down = MoveInternal(map, out hitdirn);
+				hittype = MoveInternal(map, out hitdirn);
 
 			// After a solid object moves, every other object in the update list gets a chance to
 			// be pushed or carried by it from its old position.
@@ -652,7 +652,7 @@ namespace Gateways
 					if (node.Value != this)
 						node.Value.ObjMove(map, oldpos, this);
 
-			return down;
+			return hittype;
 		}
 
 		// Move by a vector but stop if bump into something
@@ -1258,11 +1258,11 @@ namespace Gateways
 									for (int i = 0; i < info.Length; i++)
 									{
 										// Setup the info as if going through the gate
-										ObjectInfo tempinfo = info[i];
+										ObjectInfo throughinfo = info[i];
 
-										ObjThroughGate(ref tempinfo, j, 1 - k);
+										ObjThroughGate(ref throughinfo, j, 1 - k);
 
-										tempinfo.Render(batch, mapping);
+										throughinfo.Render(batch, mapping);
 									}
 								}
 							}
@@ -1278,9 +1278,9 @@ namespace Gateways
 			// PostUpdate extends them together.
 			for (int i = 0; i < pastechoes[main].Count; i++)
 			{
-				bool gotheechoo = pastechoes[main][i].GetAtTime(time, ref echo, i == pastechoes[0].Count - 1);
+				bool gotecho = pastechoes[main][i].GetAtTime(time, ref echo, i == pastechoes[0].Count - 1);
 
-				if (gotheechoo)
+				if (gotecho)
 					for (int j = 0; j < pastechoes.Length; j++)
 					{
 						PastEcho pastecho = pastechoes[j][i];
@@ -1336,7 +1336,7 @@ namespace Gateways
 		{
 			// Foreground objects draw only in the foreground pass and all others only in the
 			// background pass, so each draws once.
-			if ((Foreground && fore != false) || (!Foreground && !fore))
+			if ((Foreground && fore) || (!Foreground && !fore))
 				Render(batch, mapping, time);
 		}
 	}

@@ -145,8 +145,7 @@ namespace Gateways
             lastpositions = new LinkedList<ObjectInfo[]>();
             for (int i = 0; i < 16; i++)
             {
-                ObjectInfo[] objectInfos = new ObjectInfo[info.Length];
-                lastpositions.AddFirst(objectInfos);
+                lastpositions.AddFirst(new ObjectInfo[info.Length]);
             }
             ResetStoredPositions();
         }
@@ -373,11 +372,10 @@ namespace Gateways
             CheckInteract(Input.ButtonHit(Input.Button.Interact, true, true));
 
             {
-                Vector objpos = Objects.player.Pos;
-                if (objpos.MainX > 1070)
+                Vector playerpos = Objects.player.Pos;
+                if (playerpos.MainX > 1070)
                 {
-                    Vector targetpos = Objects.player.Pos;
-                    if (targetpos.MainY < 320)
+                    if (playerpos.MainY < 320)
                     {
                         complete = true;
                     }
@@ -609,8 +607,8 @@ namespace Gateways
             {
                 // Only the main part's echo list is walked; the last index is taken from
                 // pastechoes[0]. Touching an echo closes gateway 2, unless the TimeSuit is owned.
-                bool changedpos = pastechoes[main][i].GetAtTime(Global.gametime, ref echo, (i == pastechoes[0].Count - 1));
-                if (changedpos)
+                bool gotecho = pastechoes[main][i].GetAtTime(Global.gametime, ref echo, (i == pastechoes[0].Count - 1));
+                if (gotecho)
                 {
                     if (Hit(echo.pos, echo.Size()))
                     {
@@ -947,9 +945,9 @@ namespace Gateways
                             angle = ActualAngle - (float)(Math.PI / 2);
                         }
                     }
-                    Vector offset2 = GetShoulderPos();
-                    offset2 += Global.AngleDistToVector(angle - ActualAngle, WIDTH);
-                    Vector torchpos = GetSatellitePt(Centre, offset2);
+                    Vector offset = GetShoulderPos();
+                    offset += Global.AngleDistToVector(angle - ActualAngle, WIDTH);
+                    Vector torchpos = GetSatellitePt(Centre, offset);
                     torch.SetPos(torchpos, angle, info[main].scale);
                     if (Global.VectorToDist(stickaim) >= 0.5f)
                     {
@@ -1322,8 +1320,7 @@ namespace Gateways
                 }
             }
 
-            Vector? mirrorpos;
-            mirrorpos = mirror.GetPos();
+            Vector? mirrorpos = mirror.GetPos();
 
             // Parts 0-1 and 4-5 are the two arms; the one nearer the viewer changes with facing.
             // The back arm holds the cannon.
@@ -1425,16 +1422,8 @@ namespace Gateways
             float hypangle;
             float dist;
 
-            Vector vector;
-            {
-                vector = p1 - p0;
-                hypangle = vector.Angle();
-            }
-            Vector vector2;
-            {
-                vector2 = p1 - p0;
-                dist = vector2.Dist();
-            }
+            hypangle = (p1 - p0).Angle();
+            dist = (p1 - p0).Dist();
             // Without this clamp a target beyond reach gives Acos a value over 1 and the angle
             // becomes NaN.
             if (dist > ARM_LEN * 2)
@@ -1497,19 +1486,19 @@ namespace Gateways
         protected override int MoveThroughGate(int gatewayid, int gateid, bool updateview)
         {
             Gateway gateway = Gateway.list[gatewayid];
-            int dirn = base.MoveThroughGate(gatewayid, gateid, updateview);
+            int dirnchange = base.MoveThroughGate(gatewayid, gateid, updateview);
 
             if (updateview)
             {
-                int dist;
-                gateway.MoveThrough(ref playermapping.centre, gateid, out dist);
+                int scalediff;
+                gateway.MoveThrough(ref playermapping.centre, gateid, out scalediff);
                 playermapping.Scale = Global.LongDivide(1 << 16, info[main].scale);
 
-                Direction gate0 = gateway.gates[gateid].Dirn;
-                Direction gate1 = gateway.gates[1 - gateid].Dirn;
+                Direction entrydirn = gateway.gates[gateid].Dirn;
+                Direction exitdirn = gateway.gates[1 - gateid].Dirn;
                 // When leaving through a gate that faces sideways relative to up, an upward speed
                 // of at least 20000 is forced so the player clears the exit lip.
-                if (Global.RotateLeft(gate1) == Up)
+                if (Global.RotateLeft(exitdirn) == Up)
                 {
                     if (vector.y > -20000)
                     {
@@ -1517,11 +1506,11 @@ namespace Gateways
                     }
                 }
                 // Gateway 3 is left out of these horizontal pushes.
-                if (gate1 == Up && gate0 == Up && gatewayid != 3 && vector.x > -20000)
+                if (exitdirn == Up && entrydirn == Up && gatewayid != 3 && vector.x > -20000)
                 {
                     vector.x = -20000;
                 }
-                if (gate1 == Global.Opposite(Up) && gate0 == Global.Opposite(Up) && gatewayid != 3 && vector.x < MAX_SPEED)
+                if (exitdirn == Global.Opposite(Up) && entrydirn == Global.Opposite(Up) && gatewayid != 3 && vector.x < MAX_SPEED)
                 {
                     vector.x = MAX_SPEED;
                 }
@@ -1545,7 +1534,7 @@ namespace Gateways
 
             Global.soundman.PlaySound("Gateway_Through", Centre, info[main].scale);
 
-            return dirn;
+            return dirnchange;
         }
 
         public override void Render(SpriteBatch batch, Map.Mapping mapping, int time)
@@ -1553,7 +1542,7 @@ namespace Gateways
             if (Global.gametime == time && aimpos != null)
             {
                 GameTex gtex = ContentStore.Player.target[0];
-                gtex.Draw(batch, mapping.MapToScreen(aimpos.Value, false), Color.White, 0, gtex.Centre, (float)(1 << 16) / (float)info[main].scale, SpriteEffects.None, 0);
+                gtex.Draw(batch, mapping.MapToScreen(aimpos.Value, false), Color.White, 0, gtex.Centre, (float)(1 << 16) / info[main].scale, SpriteEffects.None, 0);
             }
 
             base.Render(batch, mapping, time);
