@@ -21,9 +21,9 @@ namespace Gateways
 
 		public Activated(BinaryReader reader) : base(reader)
 		{
-			int active = reader.ReadInt32();
-			activators = new List<List<ActivatedObj>>(active);
-			for(int i=0; i<active; i++)
+			int setcount = reader.ReadInt32();
+			activators = new List<List<ActivatedObj>>(setcount);
+			for(int i=0; i<setcount; i++)
 			{
 				int inner = reader.ReadInt32();
 				List<ActivatedObj> list = new List<ActivatedObj>(inner);
@@ -179,7 +179,7 @@ namespace Gateways
 			for(int i=0; i<activators.Count; i++)
 			{
 				// Find when we are last active
-				int? time2 = time;
+				int? settime = time;
 				for(int j=0; j<activators[i].Count; j++)
 				{
 					// Find when this object last had an input match us
@@ -196,31 +196,31 @@ namespace Gateways
 					// Is there any object that hasn't been active?
 					if(input == null)
 					{
-						time2 = null;
+						settime = null;
 						break;
 					}
 
 					// Find earliest time when we're active
-					if(input.Value < time2.Value)
+					if(input.Value < settime.Value)
 					{
-						time2 = input.Value;
+						settime = input.Value;
 					}
 				}
 
 				// Check this time, there may be later time
-				if(time2 != null && !IsActiveInt(time2.Value))
+				if(settime != null && !IsActiveInt(settime.Value))
 				{
 					// The earliest input time may still be inactive for this object, so search
 					// earlier from there.
-					time2 = LastActiveInt(time2.Value);
+					settime = LastActiveInt(settime.Value);
 				}
 
 				// Get the last set that uses us
-				if(time2 != null)
+				if(settime != null)
 				{
-					if(result == null || time2.Value > result.Value)
+					if(result == null || settime.Value > result.Value)
 					{
-						result = time2.Value;
+						result = settime.Value;
 					}
 				}
 			}

@@ -211,8 +211,8 @@ namespace Gateways
                 col = Microsoft.Xna.Framework.Color.Red;
             else if (notenoughcount > 0)
             {
-                float col2 = 1 - notenoughcount / 10.0f;
-                col = new Microsoft.Xna.Framework.Color(1, col2, col2);
+                float greenblue = 1 - notenoughcount / 10.0f;
+                col = new Microsoft.Xna.Framework.Color(1, greenblue, greenblue);
             }
 
             TextMan.DrawText(Global.gamefont, batch, orbcount.ToString(), pos,

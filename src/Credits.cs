@@ -226,8 +226,8 @@ namespace Gateways
                 // The black copy two pixels down-right is drawn first so the coloured text sits
                 // over it as a drop shadow.
                 Vector2 shadow = pos + new Vector2(2, 2);
-                TextMan.DrawText(Global.gamefont, batch, (string)credits[i], shadow, Color.Black, 0, 0.5f* Global.ScreenScaleF, TextMan.DrawFlags.HorCentre);
-                TextMan.DrawText(Global.gamefont, batch, (string)credits[i], pos, c, 0, 0.5f * Global.ScreenScaleF, TextMan.DrawFlags.HorCentre);
+                TextMan.DrawText(Global.gamefont, batch, credits[i], shadow, Color.Black, 0, 0.5f* Global.ScreenScaleF, TextMan.DrawFlags.HorCentre);
+                TextMan.DrawText(Global.gamefont, batch, credits[i], pos, c, 0, 0.5f * Global.ScreenScaleF, TextMan.DrawFlags.HorCentre);
                 pos.Y += LINE_SPACE * Global.ScreenScaleF;
             }
 
@@ -235,7 +235,7 @@ namespace Gateways
             {
                 // Alpha goes from 1 down to 0 as fadein runs out, so the scene fades in from
                 // white.
-                c = new Color(1f,1f,1f,(float)fadein/200f);
+                c = new Color(1f,1f,1f,fadein/200f);
                 batch.Draw(ContentStore.Title.whitepixel, Global.ScreenRect, null, c);
             }
 

@@ -144,7 +144,7 @@ namespace Gateways {
 
 
 		public static void AddStripLight(Map.Mapping mapping, Vector pos0, Vector pos1, float angle, float spread, float diffuse, float strength, Color color) {
-			if (stripnext == Effect_Lighting.stripspos.Length) {
+			if (stripnext == stripspos.Length) {
 				return;
 			}
 
@@ -170,11 +170,9 @@ namespace Gateways {
 
 			// Strips store map coordinates and the unrotated angle; the shader works in map space
 			// through the TL/TR/BL/BR corners.
-			Vector4 stripspos = new Vector4((float)pos0.x, (float)pos0.y, (float)pos1.x, (float)pos1.y);
-			Vector4 stripsinfo = new Vector4(angle, spread, diffuse, strength);
-			Effect_Lighting.stripspos[stripnext] = stripspos;
-			Effect_Lighting.stripsinfo[stripnext] = stripsinfo;
-			Effect_Lighting.stripscolor[stripnext] = color.ToVector3();
+			stripspos[stripnext] = new Vector4((float)pos0.x, (float)pos0.y, (float)pos1.x, (float)pos1.y);
+			stripsinfo[stripnext] = new Vector4(angle, spread, diffuse, strength);
+			stripscolor[stripnext] = color.ToVector3();
 			stripnext++;
 		}
 

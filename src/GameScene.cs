@@ -17,7 +17,7 @@ namespace Gateways
         PauseMenu pausemenu;
         Credits credits;
         ThoughtBubble thoughtbubble;
-		int deadtimer, complete;
+		int deadtimer, completecount;
 		bool mapscreen;
         bool lastdemo, firstupdate;
 		
@@ -42,7 +42,7 @@ namespace Gateways
                 if (credits.Update())
                     return SceneChange.Title;
                 return SceneChange.None;
-            };
+            }
             // Music keeps updating while paused, so the area track does not stop.
             UpdateMusic();
             if (pausemenu != null)
@@ -135,7 +135,7 @@ namespace Gateways
             // frame 300.
             if (Objects.player.Complete)
             {
-                if (++complete == 300)
+                if (++completecount == 300)
                     credits = new Credits();
             }
             
@@ -209,11 +209,11 @@ namespace Gateways
                 Effect_ScanLines.Draw(Objects.player.Mapping);
             }
 
-            if (complete > 0)
+            if (completecount > 0)
             {
                 Rectangle rect = new Rectangle(0, 0, Global.screenWidth,
                     Global.screenHeight);
-                Color color = new Color(1, 1, 1, complete / 200.0f);
+                Color color = new Color(1, 1, 1, completecount / 200.0f);
 
                 batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 batch.Draw(ContentStore.Title.whitepixel, rect, null, color);

@@ -41,7 +41,7 @@ namespace Gateways
 		}
 
 		/// <summary>
-		/// Returns null until both Blue gates exist. 0x10000 is a scale of 1.0, so the scale limits
+		/// Returns null until both Blue gates exist. Vector.One (0x10000) is a scale of 1.0, so the scale limits
 		/// in GateSeeThrough do not apply to this check.
 		/// </summary>
 		public static int? GetOtherTime()
@@ -53,7 +53,7 @@ namespace Gateways
 			}
 
 			int time;
-			if (gateway.GateSeeThrough(0,0x10000, Global.gametime))
+			if (gateway.GateSeeThrough(0, Vector.One, Global.gametime))
 			{
 				time = Global.gametime + gateway.TimeDiff(0);
 			}
@@ -162,9 +162,9 @@ namespace Gateways
 		{
 			int d1 = Global.DirnAsValue(gates[gate].Dirn);
 			int d2 = Global.DirnAsValue(Global.Opposite(gates[1 - gate].Dirn));
-			int num = d2 - d1;
-			if (num < 0) num += 4;
-			return num;
+			int turns = d2 - d1;
+			if (turns < 0) turns += 4;
+			return turns;
 		}
 		/// <summary>
 		/// 16.16 length ratio. Partner 6 over this 3 gives 0x20000 (2.0). A zero Length divides by

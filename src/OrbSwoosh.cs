@@ -103,7 +103,7 @@ namespace Gateways
 		{
 			if (orbtime < EXPLODE_TIME + PLAYER_PULL_TIME)
 			{
-				Vector orbvec = Objects.player.Centre - Objects.player.PrevCentre;
+				Vector playermove = Objects.player.Centre - Objects.player.PrevCentre;
 				// Several sub-steps per frame give a trail of distinct points, with the player's
 				// position interpolated for each.
 				for (int i = 0; i < UPDATES_PER_FRAME; i++)
@@ -131,7 +131,7 @@ namespace Gateways
 					// progress, reaching the player at PLAYER_PULL_TIME.
 					if (orbtime > EXPLODE_TIME)
 					{
-						Vector oldplayerpos = Objects.player.PrevCentre + orbvec * (i + 1) / UPDATES_PER_FRAME;
+						Vector oldplayerpos = Objects.player.PrevCentre + playermove * (i + 1) / UPDATES_PER_FRAME;
 						Vector playerdiff = oldplayerpos - positions[currentpos];
 						float time = (float)(orbtime - EXPLODE_TIME) / PLAYER_PULL_TIME;
 						positions[currentpos] += playerdiff * (time * time);

@@ -159,9 +159,9 @@ namespace Gateways
 		{ 
 			base.Render(batch, mapping, time);
 
-			Gate otherGate = Gateway.gates[GateId];
-			if(otherGate != null)
-				AimViewHaze.RenderAim(mapping, otherGate, GetPos(new Vector(0x8000, 0x2000)));
+			Gate gate = Gateway.gates[GateId];
+			if(gate != null)
+				AimViewHaze.RenderAim(mapping, gate, GetPos(new Vector(0x8000, 0x2000)));
 		}
 
 		public override void RenderMap(SpriteBatch batch, Map.Mapping mapping, int time, bool fore)

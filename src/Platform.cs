@@ -112,12 +112,12 @@ namespace Gateways
 					// Active time before basetime is not counted, clamping the recursion.
 					if(lastin.Value < basetime) lastin = basetime;
 					int off = GetOffsetAtTime(lastin.Value);
-					return off + (int)(time - lastin.Value);
+					return off + (time - lastin.Value);
 				}
 				else
 				{
 					// Active all along: moving since basetime.
-					return (int)(time - basetime);
+					return time - basetime;
 				}
 			}
 			else

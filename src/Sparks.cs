@@ -74,7 +74,7 @@ namespace Gateways
 				float alpha = 1.0f;
 				if (lifespan < 10)
 				{
-					alpha = (float)lifespan / 10.0f;
+					alpha = lifespan / 10.0f;
 				}
 				info[0].color = new Microsoft.Xna.Framework.Color(alpha, alpha, alpha, alpha);
 
@@ -110,7 +110,7 @@ namespace Gateways
 				Gateway gateway = Gateway.list[gatewayid];
 
 				// base moving through gate updates gate timer
-				int gateruns = base.MoveThroughGate(gatewayid, gateid, updateview);
+				int dirnchange = base.MoveThroughGate(gatewayid, gateid, updateview);
 
 				// get difference in times between entering and exiting gates
 				int timediff = gateway.TimeDiff(gateid);
@@ -118,7 +118,7 @@ namespace Gateways
 				// update our own time value so we don't get rendered at a different time
 				time += timediff;
 
-				return gateruns;
+				return dirnchange;
 			}
 		}
 		List<Spark> sparks;

@@ -115,16 +115,16 @@ namespace Gateways
 			int gap = 0;
 			// Counts trailing blank lines of a 4-line page to centre the text vertically. This
 			// assumes every page has at least 4 lines.
-			for (; lines[3 - gap] == ""; gap++);
-			Vector2 textpos = tl + TEXT_OFFSET;
-			textpos.Y += gap * (Global.gamefont.LineSpacing * TextSize /2);
+			for (; lines[PAGE_LINES - 1 - gap] == ""; gap++);
+			Vector2 drawpos = tl + TEXT_OFFSET;
+			drawpos.Y += gap * (Global.gamefont.LineSpacing * TextSize /2);
 
 			Color color = new Color(0, 0, 0, textalpha);
 			// Shows textpos characters, giving a typewriter effect; the clamp lets textpos run
 			// past the end of the page.
-			string text = pages[page].Substring(0, System.Math.Min(this.textpos, pages[page].Length));
+			string text = pages[page].Substring(0, System.Math.Min(textpos, pages[page].Length));
 			batch.Begin();
-			TextMan.DrawText(Global.gamefont, batch, text, textpos, color, 0, TextSize, TextMan.DrawFlags.None);
+			TextMan.DrawText(Global.gamefont, batch, text, drawpos, color, 0, TextSize, TextMan.DrawFlags.None);
 			batch.End();
 		}
 
@@ -180,8 +180,6 @@ namespace Gateways
 
 			public void Draw(SpriteBatch batch, GameTex tex, int emerge)
 			{
-				Vector2 pos = this.pos;
-
 				float alpha = Alpha(emerge);
 				Color colour = new Color(alpha, alpha, alpha, alpha);
 

@@ -80,8 +80,7 @@ namespace Gateways
         {
             // Squares are taken in 64 bits to avoid overflow. The result keeps the component
             // scale.
-            double tmpvalue =( (long)x * (long)x + (long)y * (long)y);
-            return (int)Math.Sqrt(tmpvalue);
+            return (int)Math.Sqrt((long)x * (long)x + (long)y * (long)y);
         }
 
         public long DistSquared()
