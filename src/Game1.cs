@@ -363,11 +363,11 @@ namespace Gateways
 			if (logocount > 250)
 				alpha = 0;
 			else if (logocount > 200)
-				alpha = ((float)(250 - logocount)) / 50.0f;
+				alpha = (250 - logocount) / 50.0f;
 			else if (logocount > 50)
 				alpha =  1;
 			else if (logocount > 0)
-				alpha = ((float)logocount) / 50.0f;
+				alpha = logocount / 50.0f;
 			batch.Begin();
 			batch.Draw(logotex, Global.centreScreen, null, new Color(alpha, alpha, alpha), 0, origin, scale, SpriteEffects.None, 0);
 			batch.End();
@@ -412,8 +412,7 @@ namespace Gateways
 				if (version != MAP_VERSION)
 					throw new Exception("Unknown map version");
 
-				Map m = new Map(reader);
-				return m;
+				return new Map(reader);
 			}
 			finally
 			{

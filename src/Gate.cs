@@ -143,7 +143,7 @@ namespace Gateways
 		{
 			Vector p0=GetPos(true, wallpos, false);
 			Vector p1=GetPos(false, wallpos, false);
-			bool? left, right;
+			bool tlinside, brinside;
 			if ((Dirn == Direction.Up) || (Dirn == Direction.Down))
 			{
 				// Boxes entirely beside the gate line never hit. Edge contact counts as a miss.
@@ -151,14 +151,14 @@ namespace Gateways
 				if (Dirn == Direction.Up)
 				{
 					if ((tl.y <= p1.y) && (br.y >= p0.y) && (!fullyin)) return true;
-					left = (tl.y <= p0.y) && (!(tl.y < p1.y));
-					right = (br.y <= p0.y) && (!(br.y < p1.y));
+					tlinside = (tl.y <= p0.y) && (!(tl.y < p1.y));
+					brinside = (br.y <= p0.y) && (!(br.y < p1.y));
 				}
 				else
 				{
 					if ((tl.y <= p0.y) && (br.y >= p1.y) && (!fullyin)) return true;
-					left = (tl.y <= p1.y) && (!(tl.y < p0.y));
-					right = (br.y <= p1.y) && (!(br.y < p0.y));
+					tlinside = (tl.y <= p1.y) && (!(tl.y < p0.y));
+					brinside = (br.y <= p1.y) && (!(br.y < p0.y));
 				}
 			}
 			else
@@ -167,14 +167,14 @@ namespace Gateways
 				if (Dirn == Direction.Left)
 				{
 					if ((tl.x <= p1.x) && (br.x >= p0.x) && (!fullyin)) return true;
-					left = (tl.x <= p0.x) && (!(tl.x < p1.x));
-					right = (br.x <= p0.x) && (!(br.x < p1.x));
+					tlinside = (tl.x <= p0.x) && (!(tl.x < p1.x));
+					brinside = (br.x <= p0.x) && (!(br.x < p1.x));
 				}
 				else
 				{
 					if ((tl.x <= p0.x) && (br.x >= p1.x) && (!fullyin)) return true;
-					left = (tl.x <= p1.x) && (!(tl.x < p0.x));
-					right = (br.x <= p1.x) && (!(br.x < p0.x));
+					tlinside = (tl.x <= p1.x) && (!(tl.x < p0.x));
+					brinside = (br.x <= p1.x) && (!(br.x < p0.x));
 				}
 			}
 
@@ -182,14 +182,14 @@ namespace Gateways
 			// box may span the gate.
 			if (fullyin)
 			{
-				if (!left.Value) return false;
-				if (!right.Value) return false;
+				if (!tlinside) return false;
+				if (!brinside) return false;
 				return true;
 			}
 			else
 			{
-				if (left.Value) return true;
-				if (right.Value) return true;
+				if (tlinside) return true;
+				if (brinside) return true;
 			}
 
 			return false;

@@ -196,18 +196,18 @@ namespace Gateways
 			DrawTex(tex, new Vector2(-240, -WIDTH / 16), Color.White, tex.Centre, 0.25f);
 
 			text = TextMan.GetText("HELP_PAGE1_00");
-			string text2 = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
-			DrawText(text2, new Vector2(-48, -WIDTH / 16), Color.White, 0.4f, TextMan.DrawFlags.VerCentre);
+			string wrapped = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
+			DrawText(wrapped, new Vector2(-48, -WIDTH / 16), Color.White, 0.4f, TextMan.DrawFlags.VerCentre);
 
 
 			var tex2 = ContentStore.Help.page01_01;
 			DrawTex(tex2, new Vector2(240, 160), Color.White, tex2.Centre, 0.25f);
 			
 			text = TextMan.GetText("HELP_PAGE1_01");
-			text2 = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
+			wrapped = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
 			// The right column is right-aligned at x = 48 so its text ends just left of the
 			// picture at x = 240.
-			DrawText(text2, new Vector2(48, 160), Color.White, 0.4f, TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.HorRight);
+			DrawText(wrapped, new Vector2(48, 160), Color.White, 0.4f, TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.HorRight);
 		}
 
 		void DrawPage2()
@@ -232,21 +232,21 @@ namespace Gateways
 			DrawTex(tex, new Vector2(-240, -WIDTH / 16), Color.White, tex.Centre, 0.5f);
 
 			text = TextMan.GetText("HELP_PAGE3_00");
-			string text2 = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
-			DrawText(text2, new Vector2(-48, -WIDTH / 16), Color.White, 0.4f, TextMan.DrawFlags.VerCentre);
+			string wrapped = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
+			DrawText(wrapped, new Vector2(-48, -WIDTH / 16), Color.White, 0.4f, TextMan.DrawFlags.VerCentre);
 
 
 			var tex2 = ContentStore.Help.page03_01;
 			DrawTex(tex2, new Vector2(240, 160), Color.White, tex2.Centre, 0.5f);
 			
 			text = TextMan.GetText("HELP_PAGE3_01");
-			text2 = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
-			DrawText(text2, new Vector2(48, 160), Color.White, 0.4f, TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.HorRight);
+			wrapped = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
+			DrawText(wrapped, new Vector2(48, 160), Color.White, 0.4f, TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.HorRight);
 		}
 
 		void DrawPage4()
 		{
-			string text, text2;
+			string text;
 			
 			text = TextMan.GetText("HELP_PAGE4_00");
 			text = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 960));
@@ -259,8 +259,8 @@ namespace Gateways
 			var tex = ContentStore.Help.page04_00;
 			DrawTex(tex, new Vector2(0, 32), Color.White, tex.Centre, 1);
 
-			text2 = TextMan.GetText("HELP_PAGE4_02");
-			DrawText(text2, new Vector2(0, 72), Color.White, 0.4f, TextMan.DrawFlags.HorCentre);
+			text = TextMan.GetText("HELP_PAGE4_02");
+			DrawText(text, new Vector2(0, 72), Color.White, 0.4f, TextMan.DrawFlags.HorCentre);
 
 			text = TextMan.GetText("HELP_PAGE4_03");
 			text = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 960));
@@ -305,11 +305,11 @@ namespace Gateways
 			DrawText(text, new Vector2(0, -192), Color.White, 0.4f, TextMan.DrawFlags.Centred);
 
 
-			var tex2 = ContentStore.Help.page06_00;
-			DrawTex(tex2, new Vector2(-224, -8), Color.White, tex2.Centre, 0.25f);
+			var tex = ContentStore.Help.page06_00;
+			DrawTex(tex, new Vector2(-224, -8), Color.White, tex.Centre, 0.25f);
 
-			var tex4 = ContentStore.Help.page06_01;
-			DrawTex(tex4, new Vector2(224, -8), Color.White, tex4.Centre, 0.25f);
+			var tex2 = ContentStore.Help.page06_01;
+			DrawTex(tex2, new Vector2(224, -8), Color.White, tex2.Centre, 0.25f);
 
 
 			text = TextMan.GetText("HELP_PAGE6_01");
@@ -325,21 +325,21 @@ namespace Gateways
 			DrawTex(tex, new Vector2(-240, -128), Color.White, tex.Centre, 0.25f);
 
 			text = TextMan.GetText("HELP_PAGE7_00");
-			string text2 = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
-			DrawText(text2, new Vector2(-48, -128), Color.White, 0.4f, TextMan.DrawFlags.VerCentre);
+			string wrapped = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
+			DrawText(wrapped, new Vector2(-48, -128), Color.White, 0.4f, TextMan.DrawFlags.VerCentre);
 
 			var tex2 = ContentStore.Help.page07_01;
 			DrawTex(tex2, new Vector2(240, 128), Color.White, tex2.Centre, 0.25f);
 			
 			text = TextMan.GetText("HELP_PAGE7_01");
-			text2 = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
-			DrawText(text2, new Vector2(48, 128), Color.White, 0.4f, TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.HorRight);
+			wrapped = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 512));
+			DrawText(wrapped, new Vector2(48, 128), Color.White, 0.4f, TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.HorRight);
 		}
 
 		void DrawPage8()
 		{
 			string text;
-			string text2;
+			string wrapped;
 
 			text = TextMan.GetText("HELP_PAGE8");
 			DrawText(text, new Vector2(0, -240), Color.White, 0.7f, TextMan.DrawFlags.HorCentre);
@@ -351,8 +351,8 @@ namespace Gateways
 			DrawTex(tex2, new Vector2(320, 32), Color.White, tex2.Centre, 1);
 
 			text = TextMan.GetText("HELP_PAGE8_00");
-			text2 = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 320));
-			DrawText(text2, new Vector2(0, 32), Color.White, 0.4f, TextMan.DrawFlags.Centred);
+			wrapped = TextMan.JoinLines(TextMan.LineBreak(Global.chalkfont, text, 0.4f, 320));
+			DrawText(wrapped, new Vector2(0, 32), Color.White, 0.4f, TextMan.DrawFlags.Centred);
 		}
 	}
 }

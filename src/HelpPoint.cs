@@ -364,8 +364,8 @@ namespace Gateways
 				// Active if a gate is open
 				if(obj is Activator)
 				{
-					Activator back = obj as Activator;
-					return back.AlwaysOn;
+					Activator activator = obj as Activator;
+					return activator.AlwaysOn;
 				}
 
 				// Collectable if collected

@@ -217,20 +217,20 @@ namespace Gateways
             PadButtons buttons = (PadButtons)reader.ReadInt32();
             // The D-pad bits go into a separate GamePadDPad below rather than into this Buttons
             // value.
-            Buttons walign = 0;
+            Buttons pressed = 0;
             if ((buttons & PadButtons.A) != 0)
-                walign |= Buttons.A;
+                pressed |= Buttons.A;
             if ((buttons & PadButtons.B) != 0)
-                walign |= Buttons.B;
+                pressed |= Buttons.B;
             if ((buttons & PadButtons.X) != 0)
-                walign |= Buttons.X;
+                pressed |= Buttons.X;
             if ((buttons & PadButtons.Y) != 0)
-                walign |= Buttons.Y;
+                pressed |= Buttons.Y;
             if ((buttons & PadButtons.LB) != 0)
-                walign |= Buttons.LeftShoulder;
+                pressed |= Buttons.LeftShoulder;
             if ((buttons & PadButtons.RB) != 0)
-                walign |= Buttons.RightShoulder;
-            GamePadButtons gpb = new GamePadButtons(walign);
+                pressed |= Buttons.RightShoulder;
+            GamePadButtons gpb = new GamePadButtons(pressed);
             ButtonState bu = ButtonState.Released;
             ButtonState bd = ButtonState.Released;
             ButtonState bl = ButtonState.Released;

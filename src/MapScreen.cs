@@ -21,8 +21,6 @@ namespace Gateways {
 		const int MIN_SCALE = 4608;
 		const int MAX_SCALE = 16384;
 
-		const float MouseEdgeScroll = 100;
-
 		static SpriteBatch batch;
 		static Map.Mapping mapping;
 		static Vector playerpos;
@@ -68,7 +66,7 @@ namespace Gateways {
 			MapScreen.mapping = mapping;
 			playerpos = mapping.centre;
 			playerscale = Global.LongMultiply(mapping.Scale, Global.ScreenScale);
-			keypos = new Vector2(KEY_OFF_XPOS, MouseEdgeScroll);
+			keypos = new Vector2(KEY_OFF_XPOS, KEY_ON_YPOS);
 			keyondelay = 40;
 			centreonplayer = false;
 			quit = false;
@@ -165,15 +163,15 @@ namespace Gateways {
 				mapping.TendScaleTowards(mapscale);
 
 				Vector2 scrollbuttons = Input.Thumbstick(true);
-				Vector2 mousejunk = GetMouseScrollVector();
-				if (mousejunk == Vector2.Zero) {
+				Vector2 mousescroll = GetMouseScrollVector();
+				if (mousescroll == Vector2.Zero) {
 					// If mouse scroll vector goes to zero, allow scrolling again (so you don't get stuck)
 					blockmousescroll = false;
 				} else if (blockmousescroll) {
 					// Otherwise if blocking, block
-					mousejunk = Vector2.Zero;
+					mousescroll = Vector2.Zero;
 				}
-				scrollbuttons += mousejunk;
+				scrollbuttons += mousescroll;
 				if (Input.ButtonHit(Input.Button.MapLeft, true, false)) {
 					scrollbuttons.X = -1;
 				}
@@ -285,11 +283,11 @@ namespace Gateways {
 
 		public static void Draw() {
 			Vector maptl = mapping.ScreenToMap(Vector2.Zero);
-			Vector maptr = mapping.ScreenToMap(Global.ScreenSize());
+			Vector mapbr = mapping.ScreenToMap(Global.ScreenSize());
 			// Only two opposite corners feed the bounds, which cover the view only while the
 			// mapping is unrotated or the angle is small.
-			Vector mapminpos = new Vector(Math.Min(maptl.x, maptr.x), Math.Min(maptl.y, maptr.y));
-			Vector mapmaxpos = new Vector(Math.Max(maptl.x, maptr.x), Math.Max(maptl.y, maptr.y));
+			Vector mapminpos = new Vector(Math.Min(maptl.x, mapbr.x), Math.Min(maptl.y, mapbr.y));
+			Vector mapmaxpos = new Vector(Math.Max(maptl.x, mapbr.x), Math.Max(maptl.y, mapbr.y));
 			// Draw order is back map layer, objects, front map layer, foreground objects, fog,
 			// then arrows and key on top.
 			Global.Map.Render(mapping, mapminpos, mapmaxpos, true, false);
@@ -318,11 +316,11 @@ namespace Gateways {
 			Vector2 keycontentpos = keypos + new Vector2(48, 42);
 			// The save-point icon turns once every 128 ticks; help-point icons turn once every 64
 			// ticks, offset by the map angle.
-			float helppointsolvedangle = MathHelper.TwoPi * (Global.ticker & 0x7f) / 0x80;
+			float savepointangle = MathHelper.TwoPi * (Global.ticker & 0x7f) / 0x80;
 			float helppointangle = mapping.Angle + MathHelper.TwoPi * (Global.ticker & 0x3f) / 0x40;
 			DrawKeyEntry(keycontentpos + new Vector2(0, 00), "youarehere", 0, 0.2f, TextMan.GetText("MAP_KEY_YOUAREHERE"), null);
 			DrawKeyEntry(keycontentpos + new Vector2(0, 48), "nextobjective", 0, 0.2f, TextMan.GetText("MAP_KEY_NEXTOBJECTIVE"), null);
-			DrawKeyEntry(keycontentpos + new Vector2(0, 96), "savepointmap00", helppointsolvedangle, 0.5f, TextMan.GetText("MAP_KEY_SAVEPOINT"), null);
+			DrawKeyEntry(keycontentpos + new Vector2(0, 96), "savepointmap00", savepointangle, 0.5f, TextMan.GetText("MAP_KEY_SAVEPOINT"), null);
 			DrawKeyEntry(keycontentpos + new Vector2(0, 144), "helppointmap00", helppointangle, 0.5f, TextMan.GetText("MAP_KEY_HELPPOINT"), TextMan.GetText("MAP_KEY_UNSOLVED"));
 			DrawKeyEntry(keycontentpos + new Vector2(0, 192), "helppointmap01", helppointangle, 0.5f, TextMan.GetText("MAP_KEY_HELPPOINT"), TextMan.GetText("MAP_KEY_UNSOLVABLE"));
 			DrawKeyEntry(keycontentpos + new Vector2(0, 240), "helppointmap02", helppointangle, 0.5f, TextMan.GetText("MAP_KEY_HELPPOINT"), TextMan.GetText("MAP_KEY_SOLVABLE"));

@@ -265,7 +265,7 @@ namespace Gateways
 					{
 						// Outside the main menu, difficulty is drawn at half brightness with a
 						// note that it can't be changed here.
-						defcol = new Color((int)defcol.R / 2, (int)defcol.G / 2, (int)defcol.B / 2);
+						defcol = new Color(defcol.R / 2, defcol.G / 2, defcol.B / 2);
 						diff = diff + "  " + TextMan.GetText("MENU_DIFF_MESSAGE");
 					}
 					else if (selected == i)

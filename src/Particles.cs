@@ -228,22 +228,22 @@ namespace Gateways
 				if(Global.rnd.Next(2) == 0)
 					pos.Y = -pos.Y;
 
-				int maxtime = cb(ref vector, ref rotate, ref sndvector);
+				int lifetime = cb(ref vector, ref rotate, ref sndvector);
 
 				// Integer division: the texture is split into texsplitx by texsplity frames and
 				// one is chosen at random for each particle.
 				float w = tex.Width / texsplitx;
 				float h = tex.Height / texsplity;
-				float siz = minstartsize + (maxstartsize - minstartsize) * Global.RndFloat();
-				size.X = (float)w * siz / 2;
-				size.Y = (float)h * siz / 2;
-				float siz2 = minendsize + (maxendsize - minendsize) * Global.RndFloat();
-				size.Z = (float)w * siz2 / 2;
-				size.W = (float)h * siz2 / 2;
+				float startscale = minstartsize + (maxstartsize - minstartsize) * Global.RndFloat();
+				size.X = w * startscale / 2;
+				size.Y = h * startscale / 2;
+				float endscale = minendsize + (maxendsize - minendsize) * Global.RndFloat();
+				size.Z = w * endscale / 2;
+				size.W = h * endscale / 2;
 				// Z and W become size growth per tick over the particle's lifetime, so a lifetime
 				// of 0 from the callback divides by zero.
-				size.Z = (size.Z - size.X) / maxtime;
-				size.W = (size.W - size.Y) / maxtime;
+				size.Z = (size.Z - size.X) / lifetime;
+				size.W = (size.W - size.Y) / lifetime;
 
 				float r = MathHelper.TwoPi * Global.RndFloat();
 				rotate.Y = maxrotate * Global.RndFloat();
@@ -251,9 +251,9 @@ namespace Gateways
 					rotate.Y = -rotate.Y;
 
 				Global.rnd.Next(texsplitx * texsplity);
-				Vector2 onepix = new Vector2(1.0f / texsplitx, 1.0f / texsplity);
-				Vector2 texmin = new Vector2(onepix.X * Global.rnd.Next(texsplitx), onepix.Y * Global.rnd.Next(texsplity));
-				Vector2 texmax = texmin + onepix;
+				Vector2 framesize = new Vector2(1.0f / texsplitx, 1.0f / texsplity);
+				Vector2 texmin = new Vector2(framesize.X * Global.rnd.Next(texsplitx), framesize.Y * Global.rnd.Next(texsplity));
+				Vector2 texmax = texmin + framesize;
 
 				for(int j = 0; j < 4; j++)
 				{
@@ -334,12 +334,12 @@ namespace Gateways
 				vertexdecl = new VertexDeclaration(Elements);
 			}
 
-			public VertexParticle(Vector2 pos, Vector2 texpos, Vector4 vector, Vector4 info, Vector4 rotate, Vector2 sndvector)
+			public VertexParticle(Vector2 pos, Vector2 texpos, Vector4 vector, Vector4 sizetime, Vector4 rotate, Vector2 sndvector)
 			{
 				this.pos = pos;
 				this.texpos = texpos;
 				this.vector = vector;
-				this.sizetime = info;
+				this.sizetime = sizetime;
 				this.rotate = rotate;
 				this.sndvector = sndvector;
 			}

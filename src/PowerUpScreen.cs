@@ -287,24 +287,24 @@ namespace Gateways
 					{
 						Vector2 gap = new Vector2(1f / XSPLIT, 1f / YSPLIT);
 						Vector2 texpos = new Vector2(x * gap.X, y * gap.Y);
-						int num = y * XSPLIT + x;
+						int tile = y * XSPLIT + x;
 
-						verts[num*4 + 0].TextureCoordinate = texpos + new Vector2(0, 0);
-						verts[num*4 + 1].TextureCoordinate = texpos + new Vector2(gap.X, 0);
-						verts[num*4 + 2].TextureCoordinate = texpos + new Vector2(0, gap.Y);
-						verts[num*4 + 3].TextureCoordinate = texpos + new Vector2(gap.X, gap.Y);
+						verts[tile*4 + 0].TextureCoordinate = texpos + new Vector2(0, 0);
+						verts[tile*4 + 1].TextureCoordinate = texpos + new Vector2(gap.X, 0);
+						verts[tile*4 + 2].TextureCoordinate = texpos + new Vector2(0, gap.Y);
+						verts[tile*4 + 3].TextureCoordinate = texpos + new Vector2(gap.X, gap.Y);
 
-						indices[num * 6 + 0] = (short)(num * 4 + 0);
-						indices[num * 6 + 1] = (short)(num * 4 + 1);
-						indices[num * 6 + 2] = (short)(num * 4 + 2);
-						indices[num * 6 + 3] = (short)(num * 4 + 1);
-						indices[num * 6 + 4] = (short)(num * 4 + 3);
-						indices[num * 6 + 5] = (short)(num * 4 + 2);
+						indices[tile * 6 + 0] = (short)(tile * 4 + 0);
+						indices[tile * 6 + 1] = (short)(tile * 4 + 1);
+						indices[tile * 6 + 2] = (short)(tile * 4 + 2);
+						indices[tile * 6 + 3] = (short)(tile * 4 + 1);
+						indices[tile * 6 + 4] = (short)(tile * 4 + 3);
+						indices[tile * 6 + 5] = (short)(tile * 4 + 2);
 
 						// Top-left of the tile in -0.5..0.5 space, with y flipped so row 0 is at
 						// the top. Below, the tile centre is that point plus half a gap.
 						Vector2 pos = new Vector2(x * gap.X - 0.5f, 0.5f - y * gap.Y);
-						tiles[num] = new Tile(pos + new Vector2(gap.X, -gap.Y) / 2, gap / 2);
+						tiles[tile] = new Tile(pos + new Vector2(gap.X, -gap.Y) / 2, gap / 2);
 					}
 			}
 
@@ -318,8 +318,8 @@ namespace Gateways
 				for (int y=0; y<YSPLIT; y++)
 					for (int x=0; x<XSPLIT; x++)
 					{
-						int num = y * XSPLIT + x;
-						tiles[num].SetPos(verts, num * 4, time);
+						int tile = y * XSPLIT + x;
+						tiles[tile].SetPos(verts, tile * 4, time);
 					}
 
 				foreach (EffectPass pass in effect.CurrentTechnique.Passes)
