@@ -128,9 +128,9 @@ namespace Gateways
         public static void ScreenToBasic(ref Vector2 pt)
         {
             //Convert screen coordinates to basic graphics coords
-            pt.X = 2.0f * (((float)pt.X / (float)screenWidth) - 0.5f);
+            pt.X = 2.0f * ((pt.X / screenWidth) - 0.5f);
             // Y is negated because screen Y grows downward and the target space grows upward.
-            pt.Y = -2.0f * (((float)pt.Y / (float)screenHeight) - 0.5f);
+            pt.Y = -2.0f * ((pt.Y / screenHeight) - 0.5f);
         }
 
         public static float RndFloat()
@@ -379,7 +379,6 @@ namespace Gateways
         /// </summary>
         public static Direction Opposite(Direction dirn)
         {
-            Direction newdirn = Direction.None;
             if ((dirn & Direction.Up) != 0)
                 return Direction.Down;
             if ((dirn & Direction.Down) != 0)
@@ -388,7 +387,7 @@ namespace Gateways
                 return Direction.Right;
             if ((dirn & Direction.Right) != 0)
                 return Direction.Left;
-            return newdirn;
+            return Direction.None;
         }
 
         public static Vector2 RotateVector(Vector2 vector, float angle)
@@ -494,13 +493,13 @@ namespace Gateways
                         onleftCount++;
                     else
                         offrightCount++;
-                    bool ptleft2 = LeftOfLine(pc0, pc1, p0[(j + 1) % p0.Count]);
+                    bool nextptleft = LeftOfLine(pc0, pc1, p0[(j + 1) % p0.Count]);
                     if (!ptleft)
-                        if (ptleft2)
+                        if (nextptleft)
                             idx0 = j;
-                    if (ptleft && !ptleft2)
+                    if (ptleft && !nextptleft)
                         idx1 = j;
-                    ptleft = ptleft2;
+                    ptleft = nextptleft;
                 }
                 if ((idx0 != -1) && (idx1 != -1))
                 {

@@ -345,7 +345,7 @@ namespace Gateways
     /// </summary>
     private bool CollideSolid(int x, int y)
     {
-      if (WithinExlusion(x, y) || IsSquareType(x, y, TileType.Empty))
+      if (WithinExclusion(x, y) || IsSquareType(x, y, TileType.Empty))
         return false;
 
       if (!smallspacesolid && IsSquareType(x, y, TileType.SmallSpace))
@@ -522,7 +522,7 @@ namespace Gateways
     /// <summary>
     /// Rectangle holds tile coordinates; Right and Bottom are exclusive.
     /// </summary>
-    private bool WithinExlusion(int x, int y)
+    private bool WithinExclusion(int x, int y)
     {
       if (excludearea == null) return false;
       return (x >= excludearea.Value.Left && x < excludearea.Value.Right &&
@@ -566,11 +566,10 @@ namespace Gateways
 
       // Map
       Vector tl = new Vector(0, 0);
-      Vector br = new Vector(foreground.GetLength(0) * 32 << 16, foreground.GetLength(1) * 32 << 16);
+      Vector br = new Vector(foreground.GetLength(0) * AREASIZE << 16, foreground.GetLength(1) * AREASIZE << 16);
 
-      // Centres the view on the area's middle tile; a scale of 16384 is a quarter of MAIN_SCALE if
-      // that is 65536.
-      Map.Mapping mapping = new Mapping(new Vector(x * 32 + 16 << 16, y * 32 + 16 << 16), 16384, 0);
+      // Centres the view on the area's middle tile; a scale of 16384 is a quarter of Vector.MAIN_SCALE.
+      Map.Mapping mapping = new Mapping(new Vector(x * AREASIZE + 16 << 16, y * AREASIZE + 16 << 16), 16384, 0);
       Global.centreScreen = new Vector2(postertex.Width / 2, postertex.Height / 2);
 
       Render(mapping, tl, br, true, false);
@@ -621,14 +620,14 @@ namespace Gateways
       br.y += 40960;
 
       // Areas are drawn from bottom-right to top-left; indices outside the map are skipped.
-      for (int y = br.MainY / 32; y >= tl.MainY / 32; y--)
+      for (int y = br.MainY / AREASIZE; y >= tl.MainY / AREASIZE; y--)
       {
-        for (int x = br.MainX / 32; x >= tl.MainX / 32; x--)
+        for (int x = br.MainX / AREASIZE; x >= tl.MainX / AREASIZE; x--)
         {
           if (x >= 0 && x < foreground.GetLength(0) && y >= 0 && y < foreground.GetLength(1))
           {
             // Each area is offset by 32 tiles of 32 units each.
-            mapeffect.Parameters["World"].SetValue(Matrix.CreateTranslation(x * 32 * 32, y * 32 * 32, 0));
+            mapeffect.Parameters["World"].SetValue(Matrix.CreateTranslation(x * AREASIZE * TILE_SIZE, y * AREASIZE * TILE_SIZE, 0));
             mapeffect.CurrentTechnique.Passes[0].Apply();
 
             if (bg)

@@ -481,10 +481,10 @@ namespace Gateways
                        mapping.Angle + angle, dividelineorigin, 1.0f, SpriteEffects.None, 0);
         }
 
-        private bool TrimToGateway(Map.Mapping mapping, Gate gateway, Vector playpos, bool reverse)
+        private bool TrimToGateway(Map.Mapping mapping, Gate gate, Vector playpos, bool reverse)
         {
-            Vector pos1 = gateway.GetPos(true, reverse, true);
-            Vector pos2 = gateway.GetPos(false, reverse, true);
+            Vector pos1 = gate.GetPos(true, reverse, true);
+            Vector pos2 = gate.GetPos(false, reverse, true);
             Vector2 pos1scr = mapping.MapToScreen(pos1, true);
             Vector2 pos2scr = mapping.MapToScreen(pos2, true);
             Vector2 playposscr = mapping.MapToScreen(playpos, true);
@@ -559,17 +559,17 @@ namespace Gateways
                 float b2angle = Global.VectorToAngle(pos2scr - secondlastpos);
                 if (MathHelper.WrapAngle(a1angle - lastangle) < 0 && MathHelper.WrapAngle(a2angle - lastangle) > 0)
                 {
-                    Vector2 temp1 = lastpos + Global.AngleDistToVector(lastangle, 10000f);
+                    Vector2 lastrayend = lastpos + Global.AngleDistToVector(lastangle, 10000f);
                     // The cast assumes the lines meet; the sign test above means the gate crosses
                     // the ray.
-                    pos2scr = (Vector2)Global.LineIntersect(pos1scr, pos2scr, lastpos, temp1);
+                    pos2scr = (Vector2)Global.LineIntersect(pos1scr, pos2scr, lastpos, lastrayend);
                     angle2 = Global.VectorToAngle(pos2scr - playposscr);
                 }
 
                 if (MathHelper.WrapAngle(b1angle - secondlastangle) < 0 && MathHelper.WrapAngle(b2angle - secondlastangle) > 0)
                 {
-                    Vector2 temp2 = secondlastpos + Global.AngleDistToVector(secondlastangle, 10000f);
-                    pos1scr = (Vector2)Global.LineIntersect(pos1scr, pos2scr, secondlastpos, temp2);
+                    Vector2 secondlastrayend = secondlastpos + Global.AngleDistToVector(secondlastangle, 10000f);
+                    pos1scr = (Vector2)Global.LineIntersect(pos1scr, pos2scr, secondlastpos, secondlastrayend);
                     angle1 = Global.VectorToAngle(pos1scr - playposscr);
                 }
             }
@@ -577,7 +577,7 @@ namespace Gateways
             viewlist[curscreenpoly].poss[0] = pos1scr;
             // angles[0] is the gate's facing turned into screen space, unlike the other two
             // entries, which are ray directions.
-            viewlist[curscreenpoly].angles[0] = -(mapping.Angle + Global.AngleFromDirn(gateway.Dirn));
+            viewlist[curscreenpoly].angles[0] = -(mapping.Angle + Global.AngleFromDirn(gate.Dirn));
             viewlist[curscreenpoly].poss[1] = pos2scr;
             viewlist[curscreenpoly].angles[1] = angle2;
             viewlist[curscreenpoly].poss[2] = pos1scr;

@@ -435,8 +435,8 @@ namespace Gateways
             // Joins the wrapped lines back into the body, so Render draws the same breaks. Every
             // line gets a trailing newline.
             body = "";
-            for (length = 0; length < lines.Count; length ++)
-                body += lines[length] + '\n';
+            for (int i = 0; i < lines.Count; i ++)
+                body += lines[i] + '\n';
             Global.gamefont.MeasureString(body);
 
             // Only tutorials that set pstart get a pointer. Any tutorial that sets pstart must
@@ -561,30 +561,30 @@ namespace Gateways
             // The vertical offset in 16.16 starts one unit down. It moves 1.25 units per heading
             // line, then 0.5 more before the body, to match the height worked out in the
             // constructor.
-            int ofx = 0x10000;
+            int ofy = 0x10000;
 
             if (heading != null)
             {
-                float scale = TEXT_HEADING_SIZE * info[main].scale / (float)65536;
+                float scale = TEXT_HEADING_SIZE * info[main].scale / (float)Vector.MAIN_SCALE;
                 for (int i = 0; i < heading.Count; ++i)
                 {
-                    Vector ht_pos = new Vector(info[main].size.x / 2, ofx);
-                    ht_pos = ht_pos.LongMultiply(info[main].scale);
-                    Vector p = info[main].pos + ht_pos;
+                    Vector htoffset = new Vector(info[main].size.x / 2, ofy);
+                    htoffset = htoffset.LongMultiply(info[main].scale);
+                    Vector p = info[main].pos + htoffset;
                     RenderCentredText(batch, mapping, heading[i], p,
                         scale);
 
-                    ofx += 0x14000;
+                    ofy += 0x14000;
                 }
-                ofx += 0x8000;
+                ofy += 0x8000;
             }
 
             if (body != null)
             {
-                Vector txt_pos = new Vector(1 * 65536, ofx);
-                txt_pos = txt_pos.LongMultiply(info[main].scale);
-                Vector txtpos = info[main].pos + txt_pos;
-                float txtscale = TEXT_BODY_SIZE * info[main].scale / (float)65536;
+                Vector txtoffset = new Vector(1 * 65536, ofy);
+                txtoffset = txtoffset.LongMultiply(info[main].scale);
+                Vector txtpos = info[main].pos + txtoffset;
+                float txtscale = TEXT_BODY_SIZE * info[main].scale / (float)Vector.MAIN_SCALE;
                 RenderText(batch, mapping, body, txtpos,
                     txtscale);
             }
