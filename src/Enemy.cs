@@ -7,11 +7,11 @@ namespace Gateways
 {
     class Enemy : GameObject
     {
-        private const int INULNERABLE = 10;
+        private const int INVULNERABLE = 10;
         private const int DEATHTIME = 60;
 
         /// <summary>
-        /// Fixed-point values appear to use 0x10000 as one unit, so the monkey's turn distance is
+        /// Fixed-point values use 0x10000 (Vector.MAIN_SCALE) as one unit, so the monkey's turn distance is
         /// three units before scaling by the object's scale.
         /// </summary>
         private const int MONKEY_TURN_DIST = 196608;
@@ -188,7 +188,7 @@ namespace Gateways
             else
             {
                 // Contact is only checked while the enemy is alive, and at most once every
-                // INULNERABLE ticks after a hit.
+                // INVULNERABLE ticks after a hit.
                 int? deathtime = Dead(Global.gametime);
 
                 if (deathtime == null)
@@ -196,7 +196,7 @@ namespace Gateways
                     if (Objects.player.Hit(info[main].pos, Size))
                     {
                         Objects.player.HitEnemy(this, playerabove);
-                        hitbackoff = INULNERABLE;
+                        hitbackoff = INVULNERABLE;
                     }
                 }
             }
@@ -287,11 +287,11 @@ namespace Gateways
         {
             for (int i = 0; i < hittimes.Count; i++)
             {
-                // Invulnerability covers the ticks strictly after a hit and before INULNERABLE
+                // Invulnerability covers the ticks strictly after a hit and before INVULNERABLE
                 // ticks have passed. It returns the number of ticks left.
-                if (time > hittimes[i] && time < hittimes[i] + INULNERABLE)
+                if (time > hittimes[i] && time < hittimes[i] + INVULNERABLE)
                 {
-                    return hittimes[i] + INULNERABLE - time;
+                    return hittimes[i] + INVULNERABLE - time;
                 }
             }
             return 0;
@@ -309,9 +309,9 @@ namespace Gateways
             //If we aren't alive, we are either dead, or just been hit
             if (lives == 0)
             {
-                int timetonow = hittimes[lastid - 1] + DEATHTIME - time;
-                if (timetonow > 0)
-                    return timetonow;
+                int timeleft = hittimes[lastid - 1] + DEATHTIME - time;
+                if (timeleft > 0)
+                    return timeleft;
                 else
                     return 0;
             }
@@ -500,7 +500,7 @@ namespace Gateways
         private void GetMonkeyInfoAtTime(int time, ref ObjectInfo[] info)
         {
             //Monkeys have a full animation & rotation cycle
-            int turntime = monkeynonturndist / speed + 2 * monkeyturntime;
+            int legtime = monkeynonturndist / speed + 2 * monkeyturntime;
             int offtime = timeoffset + time;
             int frame = (time / 12) % 8;
 
@@ -510,10 +510,10 @@ namespace Gateways
             if (param1 == 0)
                 return;
 
-            offtime %= 2 * turntime;
+            offtime %= 2 * legtime;
             int distance = 0;
 
-            if (offtime < turntime)
+            if (offtime < legtime)
             {
                 distance = GetMonkeyDist(offtime);
                 info[0].fliphor = false;
@@ -521,12 +521,12 @@ namespace Gateways
             else
             {
                 // On the return leg, the distance is mirrored from the far end of the track.
-                distance = param1 - GetMonkeyDist(offtime - turntime);
+                distance = param1 - GetMonkeyDist(offtime - legtime);
                 info[0].fliphor = true;
             }
 
             //See what part of the turn cycle we are in, and switch the flip if necessary
-            if (CalcTurnFrame(offtime % turntime, turntime, 6, ref frame))
+            if (CalcTurnFrame(offtime % legtime, legtime, 6, ref frame))
                 info[0].fliphor = !info[0].fliphor;
 
             switch (Up)
@@ -571,32 +571,32 @@ namespace Gateways
             //The offset gives the start part in each wave, given a timeoffset 
             int uoffset = (timeoffset + time) % uperiod;
             int voffset = (timeoffset + time) % vperiod;
-            int uvtotime = (time / 12) % 8;
+            int frame = (time / 12) % 8;
 
             //Place the centre of the ellipse at one half the amplitude
             info[0].pos = startpos + new Vector(param1 / 2, param2 / 2);
 
             //Calculate positions st they line up with a full rotation back to original pos
-            double uvpos = (double)MathHelper.TwoPi * uoffset / uperiod;
-            double uvpos2 = (double)MathHelper.TwoPi * voffset / vperiod;
+            double uphase = (double)MathHelper.TwoPi * uoffset / uperiod;
+            double vphase = (double)MathHelper.TwoPi * voffset / vperiod;
 
             //Each axis follows its own sine wave
-            double varC0x = Math.Sin(uvpos);
-            double varC0y = Math.Sin(uvpos2);
+            double uwave = Math.Sin(uphase);
+            double vwave = Math.Sin(vphase);
 
             switch (Up)
             {
-                case Direction.Up: info[0].pos.x += (int)(param1 * varC0x / 2); info[0].pos.y += (int)(param2 * varC0y / 2); break;
-                case Direction.Down: info[0].pos.x -= (int)(param1 * varC0x / 2); info[0].pos.y -= (int)(param2 * varC0y / 2); break;
+                case Direction.Up: info[0].pos.x += (int)(param1 * uwave / 2); info[0].pos.y += (int)(param2 * vwave / 2); break;
+                case Direction.Down: info[0].pos.x -= (int)(param1 * uwave / 2); info[0].pos.y -= (int)(param2 * vwave / 2); break;
             }
 
-            info[0].fliphor = uvpos > MathHelper.PiOver2 && uvpos < 3 * (double)MathHelper.PiOver2;
+            info[0].fliphor = uphase > MathHelper.PiOver2 && uphase < 3 * (double)MathHelper.PiOver2;
 
             //See what part of the turn cycle we are in, and switch the flip if necessary
-            if (CalcTurnFrame((uvpos + MathHelper.PiOver2) % MathHelper.Pi, MathHelper.Pi, 0.2f, ref uvtotime))
+            if (CalcTurnFrame((uphase + MathHelper.PiOver2) % MathHelper.Pi, MathHelper.Pi, 0.2f, ref frame))
                 info[0].fliphor = !info[0].fliphor;
 
-            info[0].tex = ContentStore.Enemies.robot[uvtotime];
+            info[0].tex = ContentStore.Enemies.robot[frame];
         }
 
         /// <summary>

@@ -519,7 +519,7 @@ namespace Gateways
             get { return this.music; }
         }
 
-        public int PerecentComplete
+        public int PercentComplete
         {
             get
             {

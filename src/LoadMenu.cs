@@ -227,7 +227,7 @@ namespace Gateways
 				}
 				else
 				{
-					text = TextMan.GetText("COMPLETE") + "  " + game.PerecentComplete.ToString("00");
+					text = TextMan.GetText("COMPLETE") + "  " + game.PercentComplete.ToString("00");
 					Vector2 textpos = new Vector2(-128, -96);
 					backing.DrawText(batch, text, textpos, Color.White, textscale, TextMan.DrawFlags.None);
 
@@ -243,11 +243,11 @@ namespace Gateways
 					text = TextMan.GetText("ORBS") + "  " + game.OrbCount;
 					backing.DrawText(batch, text, new Vector2(-128, -64), Color.White, textscale, TextMan.DrawFlags.None);
 
-					text = "Orbs found  " + game.TotalOrbsFound + "/500";
+					text = "Orbs found  " + game.TotalOrbsFound + "/" + GameProgress.POWER_ORBS;
 					backing.DrawText(batch, text, new Vector2(-128, -32), Color.White, textscale, TextMan.DrawFlags.None);
 
 					GameTex tex = ContentStore.HUD.hearts[0];
-					Vector2 itempos = new Vector2(-128, 8);
+					Vector2 itempos = new Vector2(-MAX_X, 8);
 
 					// Draw heart containers
 					for (int i = game.MaxHearts; i > 0; i--)
@@ -373,7 +373,7 @@ namespace Gateways
 
 		public ItemMenuBase()
 		{
-			yspacing = SCALE * ((float)Global.chalkfont.LineSpacing);
+			yspacing = SCALE * Global.chalkfont.LineSpacing;
 		}
 
 		protected Action Back { set { back = value; } }
@@ -383,7 +383,7 @@ namespace Gateways
 			float width = 0f;
 			// Box size: widest text plus 32 per side; height is one line per option plus padding,
 			// with extra for heading (64) and subheading (48).
-			float height = (float)opttext.Length * yspacing;
+			float height = opttext.Length * yspacing;
 
 			if (heading != null)
 			{
@@ -412,8 +412,8 @@ namespace Gateways
 					width = size.X;
 			}
 
-			width += 2 * 32;
-			height += 2 * 32;
+			width += 2 * PADDING;
+			height += 2 * PADDING;
 
 			if (heading != null)
 				height += 2 * 32;
@@ -486,7 +486,7 @@ namespace Gateways
 				DrawText(heading, new Vector2(0f, -4f * 32f), Color.White, SCALE, TextMan.DrawFlags.HorCentre);
 
 			if (subheading != null)
-				DrawText(subheading, new Vector2(0f, -2f * 32f), Color.White, 0.5f, TextMan.DrawFlags.HorCentre);
+				DrawText(subheading, new Vector2(0f, -2f * 32f), Color.White, SUBHEADING_SCALE, TextMan.DrawFlags.HorCentre);
 
 			for (int i = 0; i < opttext.Length; i++)
 			{
@@ -510,15 +510,15 @@ namespace Gateways
 		{
 			// Options are stacked around the box centre, moved down to clear the heading (32) and
 			// subheading (24).
-			Vector2 store = new Vector2(0f, -yspacing * opttext.Length / 2f);
+			Vector2 pos = new Vector2(0f, -yspacing * opttext.Length / 2f);
 
 			if (heading != null)
-				store.Y += PADDING;
+				pos.Y += PADDING;
 
 			if (subheading != null)
-				store.Y += PADDING - 8f;
+				pos.Y += PADDING - 8f;
 
-			return store + new Vector2(0f, (float)i * yspacing);
+			return pos + new Vector2(0f, i * yspacing);
 		}
 	}
 }

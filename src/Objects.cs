@@ -488,16 +488,16 @@ namespace Gateways
         {
             // Update a set number of checkalllist objects
 
-            int index = 50;
+            int remaining = 50;
 
-            while (checkalllist.First != null && index > 0)
+            while (checkalllist.First != null && remaining > 0)
             {
                 LinkedListNode<GameObject> node = checkalllist.First;
                 checkalllist.RemoveFirst();
 
                 CheckInactiveObject(node);
 
-                index--;
+                remaining--;
             }
 
             // Update inactive objects that have timed out
@@ -570,7 +570,7 @@ namespace Gateways
             if (addobj.Value.Type == ObjectType.Enemy)
                 enemies.AddLast(addobj.Value as Enemy);
             if (addobj.Value.Type == ObjectType.Barrier)
-                barriers.AddLast(addobj.Value as Barrier);
+                barriers.AddLast(addobj.Value);
             if (addobj.Value.Type == ObjectType.PowerUp)
                 powerups.AddLast(addobj.Value as PowerUp);
 
@@ -596,7 +596,7 @@ namespace Gateways
             if (obj.Value.Type == ObjectType.Enemy)
                 enemies.Remove(obj.Value as Enemy);
             if (obj.Value.Type == ObjectType.Barrier)
-                barriers.Remove(obj.Value as Barrier);
+                barriers.Remove(obj.Value);
             if (obj.Value.Type == ObjectType.PowerUp)
                 powerups.Remove(obj.Value as PowerUp);
 
@@ -643,17 +643,17 @@ namespace Gateways
         /// </summary>
         private static int? ActiveDistance(GameObject obj)
         {
-            int distance = 75;
+            int range = 75;
             if (obj.Type == ObjectType.StripLight || obj.Type == ObjectType.WallLight)
-                distance = 100;
+                range = 100;
             if (obj.Type == ObjectType.Tutorial)
-                distance = 50;
+                range = 50;
 
             Vector vdist = obj.Centre - player.Pos;
             int dist = Math.Abs(vdist.MainX) + Math.Abs(vdist.MainY);
 
             // The early return skips the gate loop for objects already near the player.
-            if (dist < (distance + 20))
+            if (dist < (range + 20))
                 return null;
 
             for (int i = 0; i < Gateway.list.Count; i++)
@@ -672,21 +672,20 @@ namespace Gateways
                 }
             }
 
-            if (dist < (distance + 20))
+            if (dist < (range + 20))
                 return null;
 
-            return 2 * (dist - distance);
+            return 2 * (dist - range);
         }
 
         /// <summary>
         /// Returns at most one thought per call: the first unseen thought, in enum order, whose
         /// position test passes. It is marked seen before being returned, so it never shows twice.
         /// Returns null when none apply. The text key uses two digits, so i = 5 reads "THOUGHT_05".
-        /// The 17 in the loop must match the number of Thought values.
         /// </summary>
         public static ThoughtBubble CheckStory()
         {
-            for (int i = 0; i < 17; i++)
+            for (int i = 0; i < (int)GameProgress.Thought.Count; i++)
             {
                 GameProgress.Thought t = (GameProgress.Thought)i;
                 if (!GameProgress.SaveGame.SeenThought(t))
@@ -788,7 +787,7 @@ namespace Gateways
             if (prevjumpboosts == -1)
                 UpdatePreviousCounts();
 
-            for (int i = 0; i < 36; i++)
+            for (int i = 0; i < (int)GameProgress.Tutorial.Count; i++)
             {
                 GameProgress.Tutorial t = (GameProgress.Tutorial)i;
                 // Tutorial 31 is considered only in trial mode.
@@ -799,7 +798,7 @@ namespace Gateways
                 
                 bool show = false;
                 bool locked = false;
-                switch ((GameProgress.Tutorial)i)
+                switch (t)
                 {
                     case GameProgress.Tutorial.Initial:
                         show = true;
@@ -971,7 +970,7 @@ namespace Gateways
                 }
                 if (show)
                 {
-                    TutorialBox tb = new TutorialBox((GameProgress.Tutorial)i);
+                    TutorialBox tb = new TutorialBox(t);
                     // Tutorial boxes go straight to the active lists. They are never put in the
                     // inactive list.
                     AddToActive(new LinkedListNode<GameObject>(tb));

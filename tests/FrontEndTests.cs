@@ -91,7 +91,7 @@ namespace Gateways.Tests
                     GameProgress card = Card(title, 1);
                     Assert.False(card.NewSave);
                     Assert.Equal(1, card.TotalOrbsFound);
-                    Assert.Equal(1, card.PerecentComplete);
+                    Assert.Equal(1, card.PercentComplete);
                     Assert.True(card.HasCollected(GameProgress.MajorItem.Gateway));
                     Assert.True(Card(title, 0).NewSave);
                     Play.Press(Keys.Right);
