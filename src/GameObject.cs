@@ -997,7 +997,7 @@ namespace Gateways
 			int dirnchange = ObjThroughGate(ref info[main], gatewayid, gateid);
 
 			// Make velocity in right direction
-			if (gatewayid != 3)
+			if (gatewayid != (int)GateSelector.Type.Rotating)
 				vector = vector.Rotate(dirnchange * MathHelper.PiOver2);
 
 			return dirnchange;
@@ -1018,7 +1018,7 @@ namespace Gateways
 			// Scale difference
 			info.scale = Global.LongMultiply(info.scale, scalediff);
 
-			if (gatewayid == 3)
+			if (gatewayid == (int)GateSelector.Type.Rotating)
 			{
 				for (int r = dirnchange; r > 0; r--)
 					info.up = Global.RotateRight(info.up);

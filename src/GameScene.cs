@@ -239,7 +239,7 @@ namespace Gateways
 			mapscreen = false;
 			Objects.ReadGameProgress();
 			GateSelector.CancelAllGates(true);
-			GateSelector.Selected = 0;
+			GateSelector.Selected = (int)GateSelector.Type.Normal;
 		}
 	}
 }

@@ -25,7 +25,7 @@ namespace Gateways
 			if (Global.timetravel)
 			{
 				// Index 2 is the time-travel gateway pair.
-				Gateway timegateway = Gateway.list[2];
+				Gateway timegateway = Gateway.list[(int)GateSelector.Type.TimeTravel];
 
 				//Full
 				if (timegateway.gates[0] != null && timegateway.gates[1] != null)
@@ -88,7 +88,7 @@ namespace Gateways
 			}
 
 			// Time-travel gates record the time they were placed, which Update uses for expiry.
-			if (GateSelector.Selected == 2 && found != null)
+			if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel && found != null)
 				found.Time = Global.gametime;
 
 			return found;
@@ -112,7 +112,7 @@ namespace Gateways
 			bool noclash = true;
 
 			//Gate 3
-			if (GateSelector.Selected == 2) //Gate 3
+			if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel) //Gate 3
 			{
 				// A time-travel gate slot cannot be re-placed while it is filled, and the second
 				// gate needs the first.

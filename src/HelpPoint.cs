@@ -228,7 +228,7 @@ namespace Gateways
 					// Playback resets gate selection, then starts the recording paused under a
 					// greyscale effect.
 					GateSelector.CancelAllGates(false);
-					GateSelector.Selected = 0;
+					GateSelector.Selected = (int)GateSelector.Type.Normal;
 					Objects.player.PlayRecording(id);
 					// Recordings are looked up by the point id padded to four digits, so id 42
 					// loads "recordings/0042".

@@ -860,15 +860,15 @@ namespace Gateways
                             show = true;
                         break;
                     case GameProgress.Tutorial.TimeTravel1:
-                        if (GateSelector.Selected == 2 && Gateway.list[GateSelector.Selected].gates[0] != null)
+                        if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel && Gateway.list[GateSelector.Selected].gates[0] != null)
                             show = true;
                         break;
                     case GameProgress.Tutorial.TimeTravel2:
-                        if (GateSelector.Selected == 2 && Gateway.list[GateSelector.Selected].gates[1] != null)
+                        if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel && Gateway.list[GateSelector.Selected].gates[1] != null)
                             show = true;
                         break;
                     case GameProgress.Tutorial.TimeTravel3:
-                        if (GateSelector.Selected == 2 && Gateway.list[GateSelector.Selected].gates[1] != null)
+                        if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel && Gateway.list[GateSelector.Selected].gates[1] != null)
                         {
                             if (Gateway.GetOtherTime().Value > Global.gametime)
                                 show = true;

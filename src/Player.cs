@@ -164,7 +164,7 @@ namespace Gateways
             // away grow the player back to 1 << 16.
             if (scale != 1 << 16)
             {
-                Gateway gateway = Gateway.list[1];
+                Gateway gateway = Gateway.list[(int)GateSelector.Type.Scaling];
                 gateway.gates[0] = new Gate(0, 0, Direction.Up, 6);
                 gateway.gates[1] = new Gate(0, 0, Direction.Down, 3);
             }
@@ -999,7 +999,7 @@ namespace Gateways
                             int rgate;
                             // The left and right gate sizes depend on the selected gateway: 3 and
                             // 6 for gateway 1, 4 and 4 for the others.
-                            if (GateSelector.Selected == 1)
+                            if (GateSelector.Selected == (int)GateSelector.Type.Scaling)
                             {
                                 lgate = 3;
                                 rgate = 6;
@@ -1095,7 +1095,7 @@ namespace Gateways
         /// </summary>
         void CheckGates()
         {
-            if (!Gateway.list[3].Valid)
+            if (!Gateway.list[(int)GateSelector.Type.Rotating].Valid)
             {
                 if (info[main].up != Direction.Up)
                 {
@@ -1111,7 +1111,7 @@ namespace Gateways
                     Global.Map.MoveAwayFromWall(ref info[main].pos, Size, false);
                 }
             }
-            if (!Gateway.list[1].Valid)
+            if (!Gateway.list[(int)GateSelector.Type.Scaling].Valid)
             {
                 if (info[main].scale != 1 << 16)
                 {
@@ -1506,11 +1506,11 @@ namespace Gateways
                     }
                 }
                 // Gateway 3 is left out of these horizontal pushes.
-                if (exitdirn == Up && entrydirn == Up && gatewayid != 3 && vector.x > -20000)
+                if (exitdirn == Up && entrydirn == Up && gatewayid != (int)GateSelector.Type.Rotating && vector.x > -20000)
                 {
                     vector.x = -20000;
                 }
-                if (exitdirn == Global.Opposite(Up) && entrydirn == Global.Opposite(Up) && gatewayid != 3 && vector.x < MAX_SPEED)
+                if (exitdirn == Global.Opposite(Up) && entrydirn == Global.Opposite(Up) && gatewayid != (int)GateSelector.Type.Rotating && vector.x < MAX_SPEED)
                 {
                     vector.x = MAX_SPEED;
                 }

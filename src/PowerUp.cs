@@ -87,11 +87,11 @@ namespace Gateways
                 if (poweruptype == PowerUpType.Torch)
                     GateSelector.CancelAllGates(false);  // disables all gates to stop gate check being out of sync
                 if (poweruptype == PowerUpType.ScalingGateway)
-                    GateSelector.Selected = 1;
+                    GateSelector.Selected = (int)GateSelector.Type.Scaling;
                 if (poweruptype == PowerUpType.TimeGateway)
-                    GateSelector.Selected = 2;
+                    GateSelector.Selected = (int)GateSelector.Type.TimeTravel;
                 if (poweruptype == PowerUpType.RotateGateway)
-                    GateSelector.Selected = 3;
+                    GateSelector.Selected = (int)GateSelector.Type.Rotating;
             }
         }
 	}

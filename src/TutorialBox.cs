@@ -506,22 +506,22 @@ namespace Gateways
                     break;
 
                 case GameProgress.Tutorial.ExplainGatewayGun:
-                    if (Gateway.list[0].Valid)
+                    if (Gateway.list[(int)GateSelector.Type.Normal].Valid)
                         FadeOut = true;
                     break;
 
                 case GameProgress.Tutorial.TimeTravel0:
-                    if (GateSelector.Selected == 2 && Gateway.list[GateSelector.Selected].gates[0] != null)
+                    if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel && Gateway.list[GateSelector.Selected].gates[0] != null)
                         FadeOut = true;
                     break;
 
                 case GameProgress.Tutorial.TimeTravel1:
-                    if (GateSelector.Selected == 2 && Gateway.list[GateSelector.Selected].gates[1] != null)
+                    if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel && Gateway.list[GateSelector.Selected].gates[1] != null)
                         FadeOut = true;
                     break;
 
                 case GameProgress.Tutorial.TimeTravel2:
-                    if (GateSelector.Selected == 2 && Gateway.list[GateSelector.Selected].gates[1] != null)
+                    if (GateSelector.Selected == (int)GateSelector.Type.TimeTravel && Gateway.list[GateSelector.Selected].gates[1] != null)
                     {
                         int? time = Gateway.GetOtherTime();
                         // The lesson counts as done only once the other end of the gate is set to
