@@ -82,8 +82,6 @@ namespace Gateways
             table.Add("TUT_23", "Wearing this you don't need to worry about colliding with your past echoes, it won't cause a paradox.");
             table.Add("TUT_24", "This is a save point.\n\nPassing it will save your game.");
             table.Add("TUT_25", "This is a power orb.\n\nCollect orbs to spend at help points.");
-            // The orb costs come from HelpPoint.CAN_SOLVE_COST and HelpPoint.SOLUTION_COST, the
-            // same constants used in HELPPOINT_INFO_00 and HELPPOINT_INFO_02, so the figures match.
             table.Add("TUT_26", "You'll find help points beside all tricky problems.\n\nFor " + HelpPoint.CAN_SOLVE_COST + " power orbs you can activate the machine by pressing {&}.  If the light on it goes red you will need to find a new power up to solve the puzzle.\n\nIf the light goes green then you can spend a further " + HelpPoint.SOLUTION_COST + " power orbs by pressing {&} and the help point will show you how to solve the puzzle.");
             table.Add("TUT_27_HEADING", "You found the multi gun!");
             table.Add("TUT_27", "You can now use all the gateway guns at the same time.\n\nOnce you place a time travel gateway you still won't be able to change guns so you'll need to place the other gateways first.");
@@ -117,10 +115,8 @@ namespace Gateways
             table.Add("THOUGHT_15", "Looks like another situation for the time travel gateway gun here.\n" + "#" + "\nThis seems complicated though, I'll need to be careful about avoiding my past echoes.\n" + "#" + "\nI wonder if my time suit has been left around somewhere.\n" + "#" + "\nWith that on I wouldn't need to worry about my past echoes."); 
             table.Add("THOUGHT_16", "I'm nearly there!  Once I get to the command centre I'll be able to look over the CCTV feed and see what's been going on.\n" + "#" + "\nI just wonder who I'm going to find there, I feel like I'm being watched.");
 
-            // The same cost as the first figure in TUT_26 (HelpPoint.CAN_SOLVE_COST).
             table.Add("HELPPOINT_INFO_00", "{&} - Is this solvable? (" + HelpPoint.CAN_SOLVE_COST + " orbs)");
             table.Add("HELPPOINT_INFO_01", "You need to find something else\nto finish this puzzle");
-            // The same cost as the second figure in TUT_26 (HelpPoint.SOLUTION_COST).
             table.Add("HELPPOINT_INFO_02", "{&} - Buy solution (" + HelpPoint.SOLUTION_COST + " orbs)");
             table.Add("HELPPOINT_INFO_03", "To purchase the solution please\nkill all nearby enemies");
             table.Add("HELPPOINT_INFO_04", "Press {&} to view solution");
